@@ -1,0 +1,40 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace BridaNia.HubEdition.RuntimePlatform {
+
+    /* Exception thrown when the code detects incorrect usage of Roles by the application designer */
+    [Serializable]
+    public class NotAnonymousException : SecurityException {
+        /// <summary>
+        /// A [Serializable] exception needs this constructor so it can be rebuilt when it crosses
+        /// an app-domain or remoting boundary.
+        /// </summary>
+        protected NotAnonymousException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public NotAnonymousException(string message) : base(message) { }
+        public NotAnonymousException(string message, Exception innerEx) : base(message, innerEx) { }
+    }
+
+    /* Exception thrown when no WAP history can be retrieved and wap-based redirects are attempted */
+    [Serializable]
+    public class NoWAPHistoryException : Exception {
+        /// <summary>
+        /// This is the deserialization constructor required by [Serializable].
+        /// </summary>
+        protected NoWAPHistoryException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public NoWAPHistoryException(string message) : base(message) { }
+        public NoWAPHistoryException(string message, Exception innerEx) : base(message, innerEx) { }
+    }
+
+    /* Exception thrown when a thread does a forever recursive loop. */
+    [Serializable]
+    public class RecursiveIterationException : Exception {
+        /// <summary>
+        /// This is the deserialization constructor, so the exception can be passed between app
+        /// domains.
+        /// </summary>
+        protected RecursiveIterationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public RecursiveIterationException(string message) : base(message) { }
+        public RecursiveIterationException(string message, Exception innerEx) : base(message, innerEx) { }
+    }
+}

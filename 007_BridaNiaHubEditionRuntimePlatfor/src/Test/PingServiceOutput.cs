@@ -1,0 +1,3 @@
+namespace BridaNia.HubEdition.RuntimePlatform.Test
+{
+} //End namespace BridaNia.HubEdition.RuntimePlatform.Test

@@ -11,7 +11,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 	using System.Security.Cryptography;
 
-	using BridaNia.Internal.Db;
 	using BridaNia.HubEdition.RuntimePlatform.Db;
 	using System.Collections;
 	using System.Configuration;

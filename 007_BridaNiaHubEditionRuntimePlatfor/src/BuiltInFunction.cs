@@ -13,7 +13,6 @@ using System.Net.Mail;
 using System.Messaging;
 using System.Xml.Serialization;
 using System.Web.Mobile;
-using GotDotNet.ApplicationBlocks.Data;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.DirectoryServices;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Web;
 using System.Web.Caching;
-using BridaNia.RuntimeCommon;
 
 namespace BridaNia.HubEdition.RuntimePlatform
 {

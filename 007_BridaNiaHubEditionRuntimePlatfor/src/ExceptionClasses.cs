@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using System.Security;
 
 namespace BridaNia.HubEdition.RuntimePlatform {
 

@@ -1,6 +1,5 @@
 namespace BridaNia.HubEdition.RuntimePlatform {
 	using System;
-	using BridaNia.Internal.Db;
 	using System.Collections;
 	using System.Text;
 	using System.IO;

@@ -1,5 +1,4 @@
 using System;
-using BridaNia.RuntimeCommon;
 
 namespace BridaNia.HubEdition.RuntimePlatform
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Web;
-using BridaNia.ObjectKeys;
 using System.Xml;
-using BridaNia.Internal.Db;
 using System.Web.UI;
 using BridaNia.HubEdition.RuntimePlatform.Web;
 

@@ -6,7 +6,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	using System.Web.Caching;
 	using System.Web;
 	using BridaNia.HubEdition.RuntimePlatform.Sms;
-	using BridaNia.Internal.Db;
 
 	public class TenantInfo {
 	    private int _tenantId;

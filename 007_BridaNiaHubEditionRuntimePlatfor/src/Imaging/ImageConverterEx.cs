@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Collections;
 using System.Diagnostics;
-using BridaNia.RuntimeCommon;
 
 namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 {

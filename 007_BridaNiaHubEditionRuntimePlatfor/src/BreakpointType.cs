@@ -6,6 +6,7 @@ public enum BreakpointType
 {
 	Normal,
 	AtFunctionReturn,
-	BetweenAssignments
+	BetweenAssignments,
+	None
 };
 } // End namespace BridaNia.HubEdition.RuntimePlatform

@@ -127,7 +127,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			// @@IDENTITY returns the last identity made in this session, including one made by a
 			// trigger on ossys_Area. Any insert placed between these two statements would change
 			// the returned value.
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer) {
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer) {
 				command = DBHelper.CreateCommand(tran, "SELECT @@IDENTITY");
 			} else {
 				// Oracle has no @@IDENTITY. The id comes from a package function in the schema, so
@@ -1091,7 +1091,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			IDbCommand command;
 			// SQL Server uses a stored procedure and binds parameters by name. Oracle uses inline
 			// SQL with the same placeholders. A column added to one path has to be added to both.
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 				command = DBHelper.CreateCommand(trans, "insert_oslog_Error");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}
@@ -1124,7 +1124,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			//Get the SP
 			IDbCommand command;
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 				command = DBHelper.CreateCommand(trans, "insert_oslog_General");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}
@@ -1153,7 +1153,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			//Get the SP
 			IDbCommand command;
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer) {
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer) {
 				command = DBHelper.CreateCommand(trans, "insert_oslog_Screen");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}
@@ -1186,7 +1186,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			//Get the SP
 			IDbCommand command;
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 				command = DBHelper.CreateCommand(trans, "insert_oslog_Cyclic_Job");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}
@@ -1217,7 +1217,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			//Get the SP
 			IDbCommand command;
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 				command = DBHelper.CreateCommand(trans, "insert_oslog_Sms");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}
@@ -1253,7 +1253,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				// The type column is TYPE, which must be quoted on Oracle, so the Oracle statement
 				// uses the placeholder @"Type". SQL Server uses the plain @Type. The parameter
 				// name here must match the placeholder for each engine.
-				if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+				if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 					DBHelper.AddParameter(command, "@Type", DbType.String, "MO");
 				}
 				else {
@@ -1269,7 +1269,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			}
 			else if (message is BridaNia.HubEdition.SMS.MobileTerminatedMessage) {
 				mt = (BridaNia.HubEdition.SMS.MobileTerminatedMessage)message;
-				if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+				if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 					DBHelper.AddParameter(command, "@Type", DbType.String, "MT");
 				}
 				else {
@@ -1311,7 +1311,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			//Get the SP
 			IDbCommand command;
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 				command = DBHelper.CreateCommand(trans, "insert_oslog_Web_Service");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}
@@ -1341,7 +1341,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			//Get the SP
 			IDbCommand command;
-			if (DBTransactionManager.DatabaseKind == DBKind.SQLServer){
+			if (DBTransactionManager.DatabaseKind == DBKind.SqlServer){
 				command = DBHelper.CreateCommand(trans, "insert_oslog_Web_Reference");
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 			}

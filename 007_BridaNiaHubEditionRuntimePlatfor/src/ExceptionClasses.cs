@@ -38,4 +38,29 @@ namespace BridaNia.HubEdition.RuntimePlatform {
         public RecursiveIterationException(string message) : base(message) { }
         public RecursiveIterationException(string message, Exception innerEx) : base(message, innerEx) { }
     }
+
+    /* Exception thrown when a row the platform needs is not in the database. */
+    [Serializable]
+    public class DataBaseException : Exception {
+        protected DataBaseException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public DataBaseException(string message) : base(message) { }
+    }
+
+    /* Exception thrown when a licence limit denies an action; the message is the denial text. */
+    [Serializable]
+    public class LicensingException : Exception {
+        protected LicensingException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public LicensingException(string message) : base(message) { }
+    }
+
+    /* Exception carrying a platform message; its Message is the message's text. */
+    [Serializable]
+    public class HEMessageException : Exception {
+        public HEMessage HEMessage;
+
+        protected HEMessageException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public HEMessageException(HEMessage message) : base(message.Message) {
+            this.HEMessage = message;
+        }
+    }
 }

@@ -370,7 +370,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			if (wait) {
 				// When enabled, this blocks the request thread indefinitely until a debugger
 				// attaches.
-				while (!Debugger.IsAttached) {
+				while (!System.Diagnostics.Debugger.IsAttached) {
 					System.Threading.Thread.Sleep(1000);
 				}
 			}

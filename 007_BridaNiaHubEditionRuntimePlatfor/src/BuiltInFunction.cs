@@ -69,11 +69,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 		public static decimal Trunc(decimal n) {
 			try { 
-				if (n >= 0) {
-					return Convert.ToDecimal(Math.Floor(Convert.ToDouble(n)));
-				} else {
-					return Convert.ToDecimal(Math.Ceiling(Convert.ToDouble(n)));
-				}
+				return decimal.Truncate(n);
 			} catch {
 				return 0;
 			}
@@ -411,7 +407,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				DateTime t1 = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, 0);
 				DateTime t2 = new DateTime(dt2.Year, dt2.Month, dt2.Day, dt2.Hour, dt2.Minute, 0);
 
-				return (int) t2.Subtract(t1).TotalMinutes;
+				return checked((int) t2.Subtract(t1).TotalMinutes);
 			} catch {
 				return 0;
 			}
@@ -420,7 +416,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 		public static int DiffSeconds(DateTime dt, DateTime dt2) {
 			try {
-				return (int) dt2.Subtract(dt).TotalSeconds;
+				return checked((int) dt2.Subtract(dt).TotalSeconds);
 			} catch {
 				return 0;
 			}

@@ -19,7 +19,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			lock (generator) {
 				generator.GetBytes(random);
 			}
-			StringBuilder password = new StringBuilder(length);
+			StringBuilder password = new StringBuilder(Math.Max(length, 0));
 			for (int i = 0; i < length; i++) {
 				password.Append(chars[(int) (BitConverter.ToUInt32(random, i * 4) % (uint) chars.Length)]);
 			}

@@ -113,7 +113,7 @@ namespace BridaNia.HubEdition.Compressor {
           fsInput.Read(data, 0, data.Length);
           fsInput.Close();
           fsInput = null;
-          string relName = Path.GetFullPath(file).Substring(directoryPath.Length+1);
+          string relName = Path.GetFullPath(file).Substring(directoryPath.TrimEnd(Path.DirectorySeparatorChar).Length+1);
           ZipEntry entry = new ZipEntry(relName);
           crc.Reset();
           crc.Update(data);
@@ -316,7 +316,7 @@ namespace BridaNia.HubEdition.Compressor {
           byte[] data = new byte[1024];
           if (!theEntry.IsDirectory) {
             string name = destinationPath + Path.DirectorySeparatorChar + theEntry.Name;
-            if (!Path.GetFullPath(name).StartsWith(rootPath, StringComparison.OrdinalIgnoreCase)) {
+            if (!Path.GetFullPath(name).StartsWith(rootPath, StringComparison.Ordinal)) {
               continue;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(name));
@@ -358,6 +358,8 @@ namespace BridaNia.HubEdition.Compressor {
             }
             cur += size;
           }
+          // SharpZipLib 0.84 closes a deflated entry cleanly only after a read has returned 0.
+          z.Read(new byte[1], 0, 1);
           allFiles[theEntry.Name.ToLower()] = new OmlPart(data);
         }      
       }

@@ -85,7 +85,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			foreach (IDataParameter param in cmd.Parameters) {
 				if (param.ParameterName.StartsWith("@")) {
 					string name = param.ParameterName.Substring(1);
-					text = Regex.Replace(text, "@" + Regex.Escape(name) + "\\b", ":" + name);
+					text = Regex.Replace(text, "@" + Regex.Escape(name) + "(?!\\w)", ":" + name, RegexOptions.IgnoreCase);
 					param.ParameterName = ":" + name;
 				}
 			}

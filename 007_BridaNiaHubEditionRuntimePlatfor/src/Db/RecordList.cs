@@ -454,17 +454,17 @@ namespace BridaNia.HubEdition.RuntimePlatform.Db {
 		public virtual void SetPosition(int rownumber) {
 			if(this._data == null) 
 				throw new InvalidOperationException("SetPosition is not a valid operation for database recordlists.");
-			// A negative row throws. A row at or past the last index sets Eof but is still stored
+			// A negative row throws. A row past the last index sets Eof but is still stored
 			// as the current row.
 			if(rownumber < 0)
 				throw new ArgumentOutOfRangeException("rowNumber", rownumber, "rowNumber must be 0 or a positive integer value");
             
-            if (rownumber < this._data.Count - 1)
+            if (rownumber < this._data.Count)
             {
                 this.Save();
                 this._currentRowNumber = rownumber;
 
-                this._bof = false;
+                this._bof = (rownumber == 0);
                 this._eof = false;
                 this.Read();
             }

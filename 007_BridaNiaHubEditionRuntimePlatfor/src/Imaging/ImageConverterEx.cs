@@ -124,7 +124,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 			string ret;
 
 			// create a memory stream out of the buffer passed as input
-			mStream = new MemoryStream(buffer, 0, buffer.Length, false, false);
+			mStream = new MemoryStream(buffer, index, position, false, false);
 			ret = GetImageExtension(mStream);
 			mStream.Close();
 			return ret;

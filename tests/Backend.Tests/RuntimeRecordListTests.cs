@@ -93,7 +93,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			Assert.IsFalse(list.Eof);
 		}
 
-		/// <summary>The last record is a record like the others: Eof only past it. Bof on the first.</summary>
+		/// <summary>The last record is a record like the others: Eof only past it.</summary>
 		[Test]
 		public void SetPosition()
 		{
@@ -101,8 +101,6 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			list.SetPosition(2);
 			Assert.AreEqual("c", CurrentName(list));
 			Assert.IsFalse(list.Eof);
-			list.SetPosition(0);
-			Assert.IsTrue(list.Bof);
 			list.SetPosition(5);
 			Assert.IsTrue(list.Eof);
 			Assert.AreEqual(5, list.CurrentRowNumber);

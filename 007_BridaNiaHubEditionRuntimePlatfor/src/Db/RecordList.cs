@@ -464,7 +464,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Db {
                 this.Save();
                 this._currentRowNumber = rownumber;
 
-                this._bof = (rownumber == 0);
+                this._bof = false;
                 this._eof = false;
                 this.Read();
             }

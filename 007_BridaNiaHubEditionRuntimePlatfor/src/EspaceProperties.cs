@@ -67,7 +67,9 @@ namespace BridaNia.HubEdition.RuntimePlatform
 		{
 			System.Web.Caching.Cache cache = System.Web.HttpRuntime.Cache;
 			// Uses the same control file as the site-property triggers, so one file change
-			// invalidates both caches.
+			// invalidates both caches. The old entry goes first: Mono's cache fails to replace a
+			// NotRemovable item.
+			cache.Remove("eSpacePropertiesRemCondition" + m_parentInfo.eSpaceId);
 			cache.Insert("eSpacePropertiesRemCondition" + m_parentInfo.eSpaceId, m_parentInfo.eSpaceId,
 					new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_e" + m_parentInfo.eSpaceId + ".osc"),
 					DateTime.Now.AddDays(1),

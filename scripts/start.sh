@@ -6,6 +6,7 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=${BACKEND_RUN:-/tmp/backend-run}
 port=${BACKEND_HTTP_PORT:-8080}
+fcgi=${BACKEND_FCGI_PORT:-9000}
 mkdir -p "$run/eventlog" /tmp/backend-cache
 bash "$root/scripts/mariadb.sh"
 [ -f "$root/examples/WebApp/bin/BridaNia.HubEdition.RuntimePlatform.dll" ] || dotnet build "$root/Backend.slnx" >"$run/build.log"
@@ -15,11 +16,11 @@ bash "$root/scripts/mariadb.sh"
 echo $! >"$run/compiler.pid"
 
 export MONO_EVENTLOG_TYPE="local:$run/eventlog" MONO_IOMAP=all
-fastcgi-mono-server4 --applications=/:"$root/examples/WebApp" --socket=tcp:127.0.0.1:9000 \
+fastcgi-mono-server4 --applications=/:"$root/examples/WebApp" --socket=tcp:127.0.0.1:$fcgi \
   --logfile="$run/fastcgi.log" --loglevels=Standard >"$run/fastcgi.out" 2>&1 &
 echo $! >"$run/fastcgi.pid"
 
-sed -e "s#@RUN@#$run#g" -e "s#@PORT@#$port#g" "$root/scripts/nginx.conf" >"$run/nginx.conf"
+sed -e "s#@RUN@#$run#g" -e "s#@PORT@#$port#g" -e "s#@FCGI@#$fcgi#g" "$root/scripts/nginx.conf" >"$run/nginx.conf"
 nginx -c "$run/nginx.conf"
 
 for _ in $(seq 60); do

@@ -166,7 +166,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 				cmd += " -resize " + dstTargetSize.Width + "x" + dstTargetSize.Height + "!";
 
 			if (dstImageFormatType == ImageFormatType.WBMP)
-				cmd+=" -monochrome -dither";
+				cmd+=" -dither FloydSteinberg -monochrome";
 
 			if (dstImageFormatType == ImageFormatType.PNG || dstImageFormatType == ImageFormatType.JPG)
 				cmd+=" -quality 90";
@@ -182,18 +182,15 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 			p.StartInfo.RedirectStandardOutput = true;
 			p.StartInfo.RedirectStandardError = true;
 			p.Start();
-			// Standard error is drained before waiting so that a full pipe cannot block the tool
-			// and make it look hung; this call returns only once the process closes its error
-			// stream.
-			errString = p.StandardError.ReadToEnd();
+			// Standard error is read in the background so that a full pipe cannot block the tool,
+			// and a tool that hangs with its error stream open still meets the time limit below.
+			System.Threading.Tasks.Task<string> errRead = p.StandardError.ReadToEndAsync();
 			// If the tool has not exited within 60 seconds it is killed and an exception is
 			// thrown, carrying the tool's error text when there is any, otherwise the command
 			// line.
 			if (!p.WaitForExit (60000)) { //1 minute.
-				if (p.StandardError.Peek() != -1){
-					errString = p.StandardError.ReadToEnd();
-				}
 				p.Kill();
+				errString = errRead.Wait(1000) ? errRead.Result : "";
 
 				if (errString!=""){
 					throw new Exception(errString);
@@ -202,6 +199,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 					throw new Exception("Error trying to convert image " + srcFilename + ". Command: " + ImageMagicPath+" " + cmd);
 				}
 			}
+			errString = errRead.Result;
 			try{
 				p.Close();
 			}catch (Exception e){

@@ -18,8 +18,14 @@ namespace BridaNia.HubEdition.RuntimePlatform.Log {
 		{
 			Message msg = CreateMessage(log, label, priority);
 			IDbTransaction trans = DBTransactionManager.Current.CreateTransaction(loggerConnectionString);
-			Logger.WriteServerLog(trans, msg, dbCycleSize);
-			trans.Commit();
+			// Through the manager, which also closes the connection and forgets the transaction
+			// (a plain Commit left both behind); rolled back if the write fails.
+			try {
+				Logger.WriteServerLog(trans, msg, dbCycleSize);
+				DBTransactionManager.Current.CommitTransaction(trans);
+			} finally {
+				DBTransactionManager.Current.RollbackTransaction(trans);
+			}
 			msg.Dispose();
 		}
 

@@ -144,6 +144,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 if (this.inInitCache)
                     return;
                 this.inInitCache = true;
+		        // The old entry goes first: Mono's cache fails to replace a NotRemovable item.
+		        HttpRuntime.Cache.Remove("tenantInfoRemCondition" + this._tenantId);
 		        HttpRuntime.Cache.Insert("tenantInfoRemCondition" + this._tenantId, this._tenantId,
 		                                 new CacheDependency(AppInfo.CacheControlPath + "cacheFile_t" + this._tenantId + ".osc"),
 		                                 DateTime.Now.AddDays(1), TimeSpan.Zero, CacheItemPriority.NotRemovable,
@@ -159,6 +161,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	    /// following change is also noticed.
 	    /// </summary>
 	    private void TenantInfoRemovedCallback(String key, Object val, CacheItemRemovedReason reason) {
+	        if (reason == CacheItemRemovedReason.Removed) return; // a newer TenantInfo took the entry over
 	        IDbTransaction transaction;
 	        IDataReader reader;
 	        lock (this) {

@@ -237,7 +237,7 @@ namespace nunit_dashboard
 
 #pragma warning disable 1591,0168
 
-        public virtual void RunFinished(TestResult[] results) { }
+        public virtual void RunFinished(NUnit.Core.TestResult[] results) { }
 
         public virtual void RunFinished(Exception exception) { }
 

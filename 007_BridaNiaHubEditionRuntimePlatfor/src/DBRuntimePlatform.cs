@@ -781,14 +781,11 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void ClearTimerRunningBy(IDbTransaction tran, int timerId) {
 
-			// This writes NullDate, not a database NULL, into is_running_since. A check for "IS
-			// NULL" will not see the job as free after this call.
 			IDbCommand cmd = DBHelper.CreateCommand(tran,
-				"UPDATE ossys_Cyclic_Job SET is_running_since=@nulldate , is_running_by = @isRunningBy " +
+				"UPDATE ossys_Cyclic_Job SET is_running_since=null , is_running_by = @isRunningBy " +
 				"WHERE Id=@timerId");
 			DBHelper.AddParameter (cmd, "@timerId", DbType.Int32, timerId);
 			DBHelper.AddParameter(cmd, "@isRunningBy", DbType.String, "");
-			DBHelper.AddParameter(cmd, "@nulldate", DbType.DateTime, BuiltInFunction.NullDate());
 
 			if (DBHelper.ExecuteNonQuery(cmd) == 0) 
 				throw new DataBaseException("Unable to update timer. No rows affected");

@@ -55,6 +55,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                         userId = DBRuntimePlatform.GetUserId(tran, scTenantId, PAName);
                         DebuggerDebugger.WriteMsg("RunningInfo.userId = " + userId);
                     }
+                    areaId = DBRuntimePlatform.GetOrCreateArea(tran, espaceId, userId);
                 } finally {
                     DBTransactionManager.Current.CommitTransaction(tran);
                 }

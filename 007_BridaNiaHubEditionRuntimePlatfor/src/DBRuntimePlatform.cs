@@ -782,10 +782,12 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		public static void ClearTimerRunningBy(IDbTransaction tran, int timerId) {
 
 			IDbCommand cmd = DBHelper.CreateCommand(tran,
-				"UPDATE ossys_Cyclic_Job SET is_running_since=null , is_running_by = @isRunningBy " +
+				"UPDATE ossys_Cyclic_Job SET is_running_since=@nulldate , is_running_by = @isRunningBy " +
 				"WHERE Id=@timerId");
 			DBHelper.AddParameter (cmd, "@timerId", DbType.Int32, timerId);
 			DBHelper.AddParameter(cmd, "@isRunningBy", DbType.String, "");
+			// A database NULL: TestAndSetTimerNextRun takes only a NULL is_running_since as free.
+			DBHelper.AddParameter(cmd, "@nulldate", DbType.DateTime, DBNull.Value);
 
 			if (DBHelper.ExecuteNonQuery(cmd) == 0) 
 				throw new DataBaseException("Unable to update timer. No rows affected");

@@ -299,7 +299,9 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			string cacheIndex = "siteProperties" + TenantId;
 
 			// The entry is only a trigger: changing the tenant control file removes it and the
-			// callback marks the properties invalid; it also expires after one day.
+			// callback marks the properties invalid; it also expires after one day. The old entries
+			// go first: Mono's cache fails to replace a NotRemovable item.
+			cache.Remove(cacheIndex);
 			cache.Insert(cacheIndex, TenantId, new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_t" + TenantId + ".osc"),
 									 DateTime.Now.AddDays(1),
 									 TimeSpan.Zero,
@@ -311,6 +313,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			{
 				// Each referenced eSpace's control file gets its own trigger, so changes to any of
 				// them also force a reload.
+				cache.Remove("siteProperties" + TenantId + "Ref" + id);
 				cache.Insert("siteProperties" + TenantId + "Ref" + id, TenantId, new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_e" + id + ".osc"),
 								 DateTime.Now.AddDays(1),
 								 TimeSpan.Zero,

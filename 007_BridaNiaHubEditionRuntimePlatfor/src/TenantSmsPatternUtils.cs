@@ -28,8 +28,8 @@ namespace BridaNia.HubEdition.RuntimePlatform
 				return null;
 
 			// Counts only the groups inside the value; the wrapping group that Resolve adds is not
-			// included. The value must be a string.
-			info.AddFixup(RegularExpressionUtils.CountRegularExpressionGroups((string)value));
+			// included.
+			info.AddFixup(RegularExpressionUtils.CountRegularExpressionGroups(value.ToString()));
 
 			return value.ToString();
 		}

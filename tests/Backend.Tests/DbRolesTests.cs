@@ -136,7 +136,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 		{
 			string key = Key();
 			foreach (int id in new[] { 1, 2 }) {
-				Scalar("insert into ossys_Site_Property_Definition (Espace_Id, SS_Key, Name, Data_Type, Default_Value) values (@p0, @p1, @p1, 'Text', ' ')", id, key);
+				Scalar("insert into ossys_Site_Property_Definition (Espace_Id, SS_Key, Name, Data_Type, Default_Value) values (@p0, @p1, @p1, 'rtText', ' ')", id, key);
 				Scalar("insert into ossys_Site_Property (Site_Property_Definition_Id, Tenant_Id, Property_Value) select Id, @p0, 'old' from ossys_Site_Property_Definition where Espace_Id=@p0 and SS_Key=@p1", id, key);
 			}
 			GenericExtendedActions.ChangeSiteProperty(ctx, key, key, new DateTime(2024, 1, 2, 3, 4, 5));

@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Starts the program (README, "Start"): MariaDB with the schema and data, the CompilerService
-# stand-in, the example web application and the dashboard stand-in in Mono's FastCGI server, and
-# nginx in front of it, all on 127.0.0.1; then prints the URLs. Logs and pids go to $BACKEND_RUN
-# (/tmp/backend-run).
+# stand-in, the example web application, the dashboard stand-in and examples/Producer in Mono's
+# FastCGI server, and nginx in front of it, all on 127.0.0.1; then prints the URLs. Logs and
+# pids go to $BACKEND_RUN (/tmp/backend-run).
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=${BACKEND_RUN:-/tmp/backend-run}
@@ -17,7 +17,7 @@ bash "$root/scripts/mariadb.sh"
 echo $! >"$run/compiler.pid"
 
 export MONO_EVENTLOG_TYPE="local:$run/eventlog" MONO_IOMAP=all
-fastcgi-mono-server4 --applications=/:"$root/examples/WebApp",/dashboard:"$root/stubs/Dashboard" --socket=tcp:127.0.0.1:$fcgi \
+fastcgi-mono-server4 --applications=/:"$root/examples/WebApp",/dashboard:"$root/stubs/Dashboard",/Producer:"$root/examples/Producer" --socket=tcp:127.0.0.1:$fcgi \
   --logfile="$run/fastcgi.log" --loglevels=Standard >"$run/fastcgi.out" 2>&1 &
 echo $! >"$run/fastcgi.pid"
 

@@ -16,6 +16,7 @@ INSERT INTO ossys_Parameter (Name, Val) VALUES ('BridaNia.HubEdition.Log.Asynchr
 INSERT INTO ossys_Parameter (Name, Val) VALUES ('CompilerService.HostName', '127.0.0.1');
 INSERT INTO ossys_Parameter (Name, Val) VALUES ('CompilerService.Port', '8050');
 INSERT INTO ossys_Parameter (Name, Val) VALUES ('CompilerService.Uri', 'CompilerService');
+INSERT INTO ossys_Parameter (Name, Val) VALUES ('ApplicationServerPort', '8080');
 INSERT INTO ossys_Parameter (Name, Val) VALUES ('BridaNia.HubEdition.InternalNetwork.IPAdresses', '127.0.0.1');
 INSERT INTO ossys_Parameter (Name, Val) VALUES ('BridaNia.HubEdition.WAPHistorySize', '10');
 INSERT INTO ossys_Parameter (Name, Val) VALUES ('ServerKind', 'IIS');

@@ -463,8 +463,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			string ret = "";
 			try {
 				resp = (HttpWebResponse)req.GetResponse();
-				// Only a 302 carries the cookieless session id; any other status returns an empty
-				// string. Redirects are not followed, so the Location header can be read.
+				// Only a 302 carries the cookieless session id; any other success or redirect
+				// status returns an empty string (an error status throws a WebException in
+				// GetResponse). Redirects are not followed, so the Location header can be read.
 				if (resp.StatusCode == HttpStatusCode.Found) {
 					// Splitting on the prefix and the suffix leaves the session token as the
 					// middle item. For example, with the .NET markers "/app/(S(abc))/x" splits

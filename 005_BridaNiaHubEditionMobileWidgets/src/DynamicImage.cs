@@ -191,7 +191,7 @@ namespace BridaNia.HubEdition.MobileWidgets {
 			// An unknown or unsupported MIME type falls back to PNG.
 			ImageFormatType imageFormat =  ImageConverterEx.GetImageFormatTypeFromMIMEType(mc.PreferredImageMime.ToLower());
 			
-			if(imageFormat != ImageFormatType.Unspecified)
+			if(imageFormat != ImageFormatType.None)
 				return imageFormat;
 			else
 				return _defaultImageFormatType;

@@ -32,7 +32,8 @@ namespace BridaNia.HubEdition.MobileWidgets.Adapters
 		}
 
 		/// <summary>
-		/// Same output as the HTML overload, built through the XHTML page adapter.
+		/// Same output as the HTML overload, built through the XHTML page adapter, with the tag
+		/// closed as XHTML requires.
 		/// </summary>
 		public static void RenderTimerMetaTag(OSForm form, XhtmlMobileTextWriter writer)
 		{
@@ -45,7 +46,7 @@ namespace BridaNia.HubEdition.MobileWidgets.Adapters
 			XhtmlPageAdapter xhtmlPageAdapter = (XhtmlPageAdapter) form.MobilePage.Adapter;
 			xhtmlPageAdapter.RenderUrlPostBackEvent(writer, form.UniqueID, Common_TimerEventArgument + form.DelayTag);
 			
-			writer.WriteLine("\">");
+			writer.WriteLine("\"/>");
 		}
 
 		/// <summary>

@@ -659,7 +659,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		    RuntimePlatformUtils.ResetCallbackCache(this, null);
             RuntimePlatformUtils.InitCallbackCache(this, this.eSpaceId);
             RuntimePlatformUtils.RunCallbackCache(null, this, "InvalidateCache", this.eSpaceId, 0, 0);
-            this.SetupInvalidateCallbackCache((int)value);
+            // Registered from another thread: Mono's cache holds its lock while it runs this
+            // callback and refuses an Insert made in it.
+            ThreadPool.QueueUserWorkItem(delegate { this.SetupInvalidateCallbackCache((int)value); });
         }
         
         /// <summary>

@@ -37,6 +37,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                     }
 
                     EspaceName = appInfo.eSpaceName;
+                    EspaceUID = appInfo.eSpaceUID;
                     DebuggerDebugger.WriteMsg("RunningInfo.EspaceName = " + EspaceName);
 
                     PAName = appInfo.PtaName;

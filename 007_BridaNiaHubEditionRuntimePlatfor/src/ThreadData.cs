@@ -254,9 +254,9 @@ namespace BridaNia.HubEdition.RuntimePlatform
 					}
 				}
 
-				// This assigns the parameter, not the field, so the field keeps the last event and
-				// IsSuspended stays true after resuming.
-				breakpointEvent = null;
+				// Clears the field (the parameter has the same name), so IsSuspended reads false
+				// once the thread resumes.
+				this.breakpointEvent = null;
 				lastDebugCommand = (DebugCommand)commandsQueue.Dequeue();
 				// Clone taken after resuming, so the command records the stack at the point where
 				// it was received.

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Net;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Web;
@@ -138,23 +136,6 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 	public static class AppRequest
 	{
 		public static readonly string ServerUrl = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("BACKEND_HTTP_PORT") ?? "8080") + "/";
-
-		static AppRequest()
-		{
-			// The test host is no ASP.NET host: with an application path Mono's HttpRuntime.Cache
-			// works in it. System.Web then reads appSettings from a web configuration, none here:
-			// the tests' App.config goes back (as DbTimerTests does it, whichever comes first).
-			AppDomain domain = AppDomain.CurrentDomain;
-			if (domain.GetData(".appVPath") == null)
-			{
-				domain.SetData(".appPath", domain.BaseDirectory);
-				domain.SetData(".appVPath", "/");
-				RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
-				Type cm = Type.GetType("System.Configuration.ConfigurationManager, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
-				cm.GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null,
-					new[] { Activator.CreateInstance(cm.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
-			}
-		}
 
 		/// <summary>A new request of the tenant; with a session id, in that session (its values in items).</summary>
 		public static HttpContext Start(string tenant, string sessionId = null, SessionStateItemCollection items = null, bool newSession = true, string userAgent = null)

@@ -6,11 +6,11 @@ using System.Xml;
 using NUnit.Framework;
 
 /// <summary>
-/// Reads every global setting once, before any test of the assembly and outside any request.
-/// In the tests' AppDomain, System.Web, once started (a new HttpRequest or HttpContext does it),
-/// answers ConfigurationManager.AppSettings from its web configuration, which there holds none of
-/// App.config's keys (and throws under a made-up HttpContext.Current); Settings keeps the values it
-/// read, so reading them first keeps App.config's for the whole run, whatever fixture runs first.
+/// Once for the whole run, before any test: the test host is no ASP.NET host, so it gets an
+/// application path (Mono's Page and HttpRuntime.Cache need one). System.Web, once started, answers
+/// ConfigurationManager.AppSettings from its web configuration, which holds none of App.config's
+/// keys (and throws under a made-up HttpContext.Current): App.config's configuration goes back,
+/// and every global setting is read now, outside any request; Settings keeps the values it read.
 /// </summary>
 [NUnit.Framework.SetUpFixture]
 public class GlobalSettingsReadFirst
@@ -18,6 +18,13 @@ public class GlobalSettingsReadFirst
 	[NUnit.Framework.OneTimeSetUp]
 	public void ReadGlobalSettings()
 	{
+		AppDomain domain = AppDomain.CurrentDomain;
+		domain.SetData(".appPath", domain.BaseDirectory);
+		domain.SetData(".appVPath", "/");
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
+		Type cm = Type.GetType("System.Configuration.ConfigurationManager, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
+		cm.GetMethod("ChangeConfigurationSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null,
+			new[] { Activator.CreateInstance(cm.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
 		foreach (string key in BridaNia.HubEdition.RuntimePlatform.Settings.GlobalSettings)
 			BridaNia.HubEdition.RuntimePlatform.Settings.Get(key);
 	}

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Web;
 using NUnit.Framework;
 using Dbr = BridaNia.HubEdition.RuntimePlatform.DBRuntimePlatform;
@@ -44,20 +42,9 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			return id;
 		}
 
-		/// <summary>Once System.Web starts, Mono reads appSettings from its web configuration, none
-		/// here: the process gets an empty web root, and the tests' App.config back.</summary>
 		[SetUp]
 		public void Request()
 		{
-			AppDomain domain = AppDomain.CurrentDomain;
-			if (domain.GetData(".appVPath") == null) {
-				domain.SetData(".appPath", Directory.CreateDirectory(Path.GetTempPath() + "backend-tests-web").FullName + "/");
-				domain.SetData(".appVPath", "/");
-				RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
-				Type cm = Type.GetType("System.Configuration.ConfigurationManager, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
-				cm.GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null,
-					new[] { Activator.CreateInstance(cm.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
-			}
 			HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
 			tag = "t" + Guid.NewGuid().ToString("N");
 			espace = NewEspace(tag, out tenant);

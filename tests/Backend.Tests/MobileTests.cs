@@ -55,21 +55,6 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			return context.Response.Output.ToString();
 		}
 
-		/// <summary>Mono's Page reads web.config, which needs the application's paths that a web server sets.</summary>
-		[OneTimeSetUp]
-		public void WebApplication()
-		{
-			AppDomain.CurrentDomain.SetData(".appVPath", "/");
-			AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-		}
-
-		[OneTimeTearDown]
-		public void NoWebApplication()
-		{
-			AppDomain.CurrentDomain.SetData(".appVPath", null);
-			AppDomain.CurrentDomain.SetData(".appPath", null);
-		}
-
 		[TearDown]
 		public void NoRequest() { HttpContext.Current = null; }
 

@@ -10,18 +10,23 @@ namespace Example {
 	/// </summary>
 	public class Global : HttpApplication {
 		public const string ESpaceName = "Example";
+		private static readonly object appInfoLock = new object();
 
 		protected void Application_BeginRequest(object sender, EventArgs e) {
 			// A single-tenant eSpace: its tenant bears its name; no personal area.
 			Context.Items["osCurrentTenantName"] = ESpaceName;
 			Context.Items["osCurrentPTAName"] = "";
 			Context.Items["osIsLoadingScreen"] = false;
-			if (AppInfo.GetAppInfo() == null) {
-				try {
-					new AppInfo(ESpaceName, true);
-				} catch {
-					AppInfo.SetAppInfo(Context, null);
-					throw;
+			// The AppInfo is in application state while it is built, before its licence check:
+			// no request may see it before it is complete.
+			lock (appInfoLock) {
+				if (AppInfo.GetAppInfo() == null) {
+					try {
+						new AppInfo(ESpaceName, true);
+					} catch {
+						AppInfo.SetAppInfo(Context, null);
+						throw;
+					}
 				}
 			}
 		}

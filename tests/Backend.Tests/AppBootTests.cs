@@ -22,8 +22,25 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 		[Test]
 		public void LicenceRefusesTheBoot()
 		{
-			WebException refused = Assert.Throws<WebException>(delegate { WebRequest.Create(AppRequest.ServerUrl + "Default.aspx").GetResponse(); });
-			StringAssert.Contains("No valid license: limitation &#39;URLParameter&#39; is not granted", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
+			// 30 requests at once to the running server: those that arrive while the AppInfo is built
+			// wait for its check, none runs the page.
+			Uri page = new Uri(AppRequest.ServerUrl + "Default.aspx");
+			ServicePointManager.FindServicePoint(page).ConnectionLimit = 30;
+			string[] answers = new string[30];
+			Thread[] requests = new Thread[answers.Length];
+			for (int i = 0; i < requests.Length; i++)
+			{
+				int n = i;
+				requests[i] = new Thread(delegate() {
+					try { WebRequest.Create(page).GetResponse().Close(); answers[n] = "HTTP 200"; }
+					catch (WebException refused) { answers[n] = refused.Response == null ? refused.Message : new StreamReader(refused.Response.GetResponseStream()).ReadToEnd(); }
+				});
+				requests[i].Start();
+			}
+			foreach (Thread request in requests)
+				request.Join();
+			foreach (string answer in answers)
+				StringAssert.Contains("No valid license: limitation &#39;URLParameter&#39; is not granted", answer);
 
 			AppRequest.Start("Example");
 			HEMessageException e = Assert.Throws<HEMessageException>(delegate { AppRequest.Remote(delegate { new AppInfo("Example", true); }); });

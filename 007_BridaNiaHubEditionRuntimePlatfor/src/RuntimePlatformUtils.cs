@@ -1584,6 +1584,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 						soapResult.Append(outputData);
 					}
 				} while (length > 0);
+				// Gives the connection back: the client keeps few per host.
+				response.Close();
 
 				// 6. Parse result
 				XmlDocument soapRes = new XmlDocument();

@@ -127,7 +127,8 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			HttpListener service = FeedbackService(calls, out url);
 			try
 			{
-				// At application start the tenant's callbacks run; on cache invalidation those of all tenants.
+				// At application start the tenant's callbacks run; on cache invalidation those of all tenants:
+				// six calls to one service, more than the connections the caller keeps per host.
 				AppRequest.Sql("INSERT INTO ossys_Callback_URL VALUES ('ApplicationStart', 'ShowFeedback', @p0, 'Feedback', 'tests', @p1), ('ApplicationStart', 'GetHtml', @p0, 'Feedback', 'tests', @p1),"
 					+ " ('InvalidateCache', 'ShowFeedback', @p0, 'Feedback', 'tests', NULL), ('InvalidateCache', 'GetHtml', @p0, 'Feedback', 'tests', NULL)", url, tenantId);
 				RuntimePlatformUtils.InitCallbackCache(app, app.eSpaceId);
@@ -150,7 +151,8 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 		}
 
 		/// <summary>The callbacks' SOAP service on 127.0.0.1; notes each SOAPAction. ShowFeedback gives
-		/// "show|true", GetHtml an HTML text that counts its calls.</summary>
+		/// "show|true", GetHtml an HTML text that counts its calls. Answers with a length, as an ASP.NET
+		/// service does, so the caller's connection stays open until it closes the response.</summary>
 		private static HttpListener FeedbackService(List<string> calls, out string url)
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -171,6 +173,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 						string value = method == "ShowFeedback" ? "show|true" : HttpUtility.HtmlEncode("<b>Trial " + calls.FindAll(c => c == action).Count + "</b>");
 						byte[] answer = System.Text.Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><" + method + "Response><"
 							+ method + "Result>" + value + "</" + method + "Result></" + method + "Response></soap:Body></soap:Envelope>");
+						call.Response.ContentLength64 = answer.Length;
 						call.Response.OutputStream.Write(answer, 0, answer.Length);
 						call.Response.Close();
 					}

@@ -274,6 +274,11 @@ namespace System.Web.UI.MobileControls {
 		}
 
 		protected override void SavePageStateToPersistenceMedium(object state) {
+			// A page with nothing in view state has no state to write.
+			if (state == null) {
+				_clientViewState = "";
+				return;
+			}
 			// Through a stream: Mono's Serialize(object) encodes its whole buffer, trailing zeros too.
 			MemoryStream stream = new MemoryStream();
 			new ObjectStateFormatter().Serialize(stream, state);

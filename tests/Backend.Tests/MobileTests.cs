@@ -267,6 +267,31 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			Assert.AreEqual(2, counter.Count);
 		}
 
+		/// <summary>A screen that keeps nothing in view state: an Expression and a command in its form.</summary>
+		private class Stateless : OSMobilePage
+		{
+			public object Clicked;
+
+			protected override void OnInit(EventArgs e)
+			{
+				Controls.Add(new OSForm { ID = "Main", Controls = { new Expression { Value = "Hello" }, new Command { ID = "Go" } } });
+				base.OnInit(e);
+			}
+
+			protected override bool OnBubbleEvent(object source, EventArgs args) { Clicked = source; return true; }
+		}
+
+		/// <summary>Such a screen renders, and its command is reached on postback.</summary>
+		[Test]
+		public void ScreenWithoutViewState()
+		{
+			foreach (Hashtable device in new Hashtable[] { Html, Wml })
+				StringAssert.Contains("Hello", Run(new Stateless(), device));
+			Stateless screen = new Stateless();
+			Run(screen, Html, "__VIEWSTATE=" + ViewState(Run(new Stateless(), Html)) + "&__EVENTTARGET=Go");
+			Assert.IsInstanceOf<Command>(screen.Clicked);
+		}
+
 		[Test]
 		public void WmlPageAdapterQualifies()
 		{

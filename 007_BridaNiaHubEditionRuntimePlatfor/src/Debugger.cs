@@ -538,7 +538,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                     }
                 }
                 else
@@ -579,7 +579,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                     }
                 }
                 else
@@ -622,7 +622,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                         return "ERROR: Debugger_UnknownThread";
                     }
                 }
@@ -663,7 +663,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                     }
                 }
                 else
@@ -704,7 +704,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                     }
                 }
                 else
@@ -745,7 +745,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                     }
                 }
                 else
@@ -828,7 +828,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                     }
                     else
                     {
-                        QueueEvent(new ThreadEndEvent(ThreadData));
+                        QueueEvent(new ThreadEndEvent(new ThreadData(threadId)));
                         return "";
                     }
                 }

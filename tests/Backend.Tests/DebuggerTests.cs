@@ -207,6 +207,21 @@ namespace Backend.Tests {
 			Resume(thread, request);
 		}
 
+		/// <summary>A command on a thread that is not there ends that thread; nothing is registered for
+		/// the SOAP workers that asked, on which later requests run.</summary>
+		[Test]
+		public void Continue_OnUnknownThread_EndsThatThread() {
+			Session();
+			for (int i = 0; i < 4; i++) {
+				dbg.ContinueThread(token, "T999" + i);
+				Assert.AreEqual("T999" + i, events.Next("ThreadEndEvent").GetAttribute("threadId"));
+			}
+			Task<string> request;
+			string thread = Park("", out request, "A").GetAttribute("threadId");
+			StringAssert.Contains("<session name=\"Example.Visits\">3</session>", dbg.Evaluate(token, thread, "<vars><session name='Example.Visits'/></vars>"));
+			Resume(thread, request);
+		}
+
 		[Test]
 		public void HandleException_BreakOnAllOrUnhandled() {
 			Session();

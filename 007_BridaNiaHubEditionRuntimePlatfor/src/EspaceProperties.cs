@@ -14,6 +14,8 @@ namespace BridaNia.HubEdition.RuntimePlatform
 		private AppInfo m_parentInfo;
 		private Hashtable m_eSpaceProperties = new Hashtable();
 		protected bool Valid;
+		// Makes the entry's Remove and Insert one step for all instances.
+		private static readonly object m_cacheEntryLock = new object();
 
 		public EspaceProperties (AppInfo parentInfo)
 		{
@@ -69,13 +71,16 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			// Uses the same control file as the site-property triggers, so one file change
 			// invalidates both caches. The old entry goes first: Mono's cache fails to replace a
 			// NotRemovable item.
-			cache.Remove("eSpacePropertiesRemCondition" + m_parentInfo.eSpaceId);
-			cache.Insert("eSpacePropertiesRemCondition" + m_parentInfo.eSpaceId, m_parentInfo.eSpaceId,
-					new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_e" + m_parentInfo.eSpaceId + ".osc"),
-					DateTime.Now.AddDays(1),
-					TimeSpan.Zero,
-					System.Web.Caching.CacheItemPriority.NotRemovable,
-					new System.Web.Caching.CacheItemRemovedCallback(eSpacePropertiesRemovedCallback));
+			lock (m_cacheEntryLock)
+			{
+				cache.Remove("eSpacePropertiesRemCondition" + m_parentInfo.eSpaceId);
+				cache.Insert("eSpacePropertiesRemCondition" + m_parentInfo.eSpaceId, m_parentInfo.eSpaceId,
+						new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_e" + m_parentInfo.eSpaceId + ".osc"),
+						DateTime.Now.AddDays(1),
+						TimeSpan.Zero,
+						System.Web.Caching.CacheItemPriority.NotRemovable,
+						new System.Web.Caching.CacheItemRemovedCallback(eSpacePropertiesRemovedCallback));
+			}
 		}
 
 		private bool getBoolProp (string name, bool defaultVal)

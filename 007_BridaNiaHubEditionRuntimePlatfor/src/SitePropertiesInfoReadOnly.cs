@@ -35,6 +35,8 @@ namespace BridaNia.HubEdition.RuntimePlatform
 		private int _tenantId;
 		private int _eSpaceId;
 		protected Hashtable _properties;
+		// Makes each entry's Remove and Insert one step for all instances.
+		private static readonly object _cacheEntryLock = new object();
 
 		public virtual string TenantName
 		{
@@ -301,24 +303,30 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			// The entry is only a trigger: changing the tenant control file removes it and the
 			// callback marks the properties invalid; it also expires after one day. The old entries
 			// go first: Mono's cache fails to replace a NotRemovable item.
-			cache.Remove(cacheIndex);
-			cache.Insert(cacheIndex, TenantId, new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_t" + TenantId + ".osc"),
-									 DateTime.Now.AddDays(1),
-									 TimeSpan.Zero,
-									 System.Web.Caching.CacheItemPriority.NotRemovable,
-									 new System.Web.Caching.CacheItemRemovedCallback(SitePropRemovedCallback));
+			lock (_cacheEntryLock)
+			{
+				cache.Remove(cacheIndex);
+				cache.Insert(cacheIndex, TenantId, new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_t" + TenantId + ".osc"),
+										 DateTime.Now.AddDays(1),
+										 TimeSpan.Zero,
+										 System.Web.Caching.CacheItemPriority.NotRemovable,
+										 new System.Web.Caching.CacheItemRemovedCallback(SitePropRemovedCallback));
+			}
 
 			// List with the EspacesId (and id of all this Espaces' Blocks Espaces)
 			foreach (int id in RuntimePlatformUtils.GetActionAndBlockReferencesEspaceIds(eSpaceId))
 			{
 				// Each referenced eSpace's control file gets its own trigger, so changes to any of
 				// them also force a reload.
-				cache.Remove("siteProperties" + TenantId + "Ref" + id);
-				cache.Insert("siteProperties" + TenantId + "Ref" + id, TenantId, new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_e" + id + ".osc"),
-								 DateTime.Now.AddDays(1),
-								 TimeSpan.Zero,
-								 System.Web.Caching.CacheItemPriority.NotRemovable,
-								 new System.Web.Caching.CacheItemRemovedCallback(SitePropRemovedCallback));
+				lock (_cacheEntryLock)
+				{
+					cache.Remove("siteProperties" + TenantId + "Ref" + id);
+					cache.Insert("siteProperties" + TenantId + "Ref" + id, TenantId, new System.Web.Caching.CacheDependency(AppInfo.CacheControlPath + "cacheFile_e" + id + ".osc"),
+									 DateTime.Now.AddDays(1),
+									 TimeSpan.Zero,
+									 System.Web.Caching.CacheItemPriority.NotRemovable,
+									 new System.Web.Caching.CacheItemRemovedCallback(SitePropRemovedCallback));
+				}
 			}
 		}
 

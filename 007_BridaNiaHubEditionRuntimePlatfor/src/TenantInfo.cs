@@ -20,6 +20,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 	    protected bool Valid = false;
 	    private bool inInitCache;
+	    // Makes each entry's Remove and Insert one step for all instances.
+	    private static readonly object _cacheEntryLock = new object();
 	    public Hashtable SitePropertiesCaptureGroups {
 			get {
 				if (this._sitePropertiesCaptureGroups != null)
@@ -145,11 +147,13 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                     return;
                 this.inInitCache = true;
 		        // The old entry goes first: Mono's cache fails to replace a NotRemovable item.
-		        HttpRuntime.Cache.Remove("tenantInfoRemCondition" + this._tenantId);
-		        HttpRuntime.Cache.Insert("tenantInfoRemCondition" + this._tenantId, this._tenantId,
-		                                 new CacheDependency(AppInfo.CacheControlPath + "cacheFile_t" + this._tenantId + ".osc"),
-		                                 DateTime.Now.AddDays(1), TimeSpan.Zero, CacheItemPriority.NotRemovable,
-		                                 new CacheItemRemovedCallback(this.TenantInfoRemovedCallback));
+		        lock (_cacheEntryLock) {
+		            HttpRuntime.Cache.Remove("tenantInfoRemCondition" + this._tenantId);
+		            HttpRuntime.Cache.Insert("tenantInfoRemCondition" + this._tenantId, this._tenantId,
+		                                     new CacheDependency(AppInfo.CacheControlPath + "cacheFile_t" + this._tenantId + ".osc"),
+		                                     DateTime.Now.AddDays(1), TimeSpan.Zero, CacheItemPriority.NotRemovable,
+		                                     new CacheItemRemovedCallback(this.TenantInfoRemovedCallback));
+		        }
                 this.inInitCache = false;
 	        }
 	    }
@@ -158,7 +162,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	    /// Runs when the tenant's control file changes or the entry expires. It drops the cached
 	    /// phone numbers, re-reads only the active flag and marks the object invalid. The next
 	    /// GetPhoneNumber call then reloads the numbers. initCache is called again so that the
-	    /// following change is also noticed.
+	    /// following change is also noticed, from another thread: Mono's cache holds its lock while
+	    /// it runs this callback and refuses an Insert made in it.
 	    /// </summary>
 	    private void TenantInfoRemovedCallback(String key, Object val, CacheItemRemovedReason reason) {
 	        if (reason == CacheItemRemovedReason.Removed) return; // a newer TenantInfo took the entry over
@@ -183,7 +188,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	            }
 
 	            this.Valid = false;
-	            this.initCache();
+	            ThreadPool.QueueUserWorkItem(delegate { this.initCache(); });
 	        }
 	    }
 

@@ -97,6 +97,50 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			Assert.IsFalse(new AppInfo(name, false).Tenant.IsActive);
 		}
 
+		/// <summary>Simultaneous first requests each build the tenant's TenantInfo, which watches its
+		/// control file in the cache: all of them get the tenant.</summary>
+		[Test]
+		public void TenantOfSimultaneousFirstRequests()
+		{
+			string name = AppRequest.NewEspace("Tenants");
+			AppRequest.Start(name);
+			AppInfo app = new AppInfo(name, false);
+			object[] found = new object[8];
+			Barrier start = new Barrier(found.Length);
+			Thread[] requests = new Thread[found.Length];
+			for (int i = 0; i < requests.Length; i++)
+			{
+				int n = i;
+				requests[i] = new Thread(delegate() {
+					AppRequest.Start(name);
+					start.SignalAndWait();
+					try { found[n] = app.Tenant.Name; } catch (Exception e) { found[n] = e; }
+					DBTransactionManager.EndRequest(true);
+				});
+				requests[i].Start();
+			}
+			foreach (Thread request in requests)
+				request.Join();
+			foreach (object tenant in found)
+				Assert.AreEqual(name, tenant);
+		}
+
+		/// <summary>Each change announced through the tenant's control file is read again: the second too.</summary>
+		[Test]
+		public void TenantActiveFollowsItsControlFile()
+		{
+			string name = AppRequest.NewEspace("Active");
+			AppRequest.Start(name);
+			TenantInfo tenant = new AppInfo(name, false).Tenant;
+			Assert.IsTrue(tenant.IsActive);
+			foreach (bool active in new bool[] { false, true })
+			{
+				AppRequest.Sql("UPDATE ossys_Tenant SET Is_Active = @p1 WHERE Name = @p0", name, active ? 1 : 0);
+				File.WriteAllText(AppInfo.CacheControlPath + "cacheFile_t" + tenant.Id + ".osc", DateTime.Now.ToString("o"));
+				Assert.IsTrue(AppRequest.WaitFor(() => tenant.IsActive == active), "active " + active);
+			}
+		}
+
 		[Test]
 		public void SiteProperties()
 		{

@@ -26,21 +26,12 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			// wait for its check, none runs the page.
 			Uri page = new Uri(AppRequest.ServerUrl + "Default.aspx");
 			ServicePointManager.FindServicePoint(page).ConnectionLimit = 30;
-			string[] answers = new string[30];
-			Thread[] requests = new Thread[answers.Length];
-			for (int i = 0; i < requests.Length; i++)
-			{
-				int n = i;
-				requests[i] = new Thread(delegate() {
-					try { WebRequest.Create(page).GetResponse().Close(); answers[n] = "HTTP 200"; }
-					catch (WebException refused) { answers[n] = refused.Response == null ? refused.Message : new StreamReader(refused.Response.GetResponseStream()).ReadToEnd(); }
-				});
-				requests[i].Start();
-			}
-			foreach (Thread request in requests)
-				request.Join();
-			foreach (string answer in answers)
-				StringAssert.Contains("No valid license: limitation &#39;URLParameter&#39; is not granted", answer);
+			object[] answers = AppRequest.AtOnce(30, delegate {
+				try { WebRequest.Create(page).GetResponse().Close(); return "HTTP 200"; }
+				catch (WebException refused) { return refused.Response == null ? refused.Message : new StreamReader(refused.Response.GetResponseStream()).ReadToEnd(); }
+			});
+			foreach (object answer in answers)
+				StringAssert.Contains("No valid license: limitation &#39;URLParameter&#39; is not granted", answer.ToString());
 
 			AppRequest.Start("Example");
 			HEMessageException e = Assert.Throws<HEMessageException>(delegate { AppRequest.Remote(delegate { new AppInfo("Example", true); }); });
@@ -105,22 +96,10 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			string name = AppRequest.NewEspace("Tenants");
 			AppRequest.Start(name);
 			AppInfo app = new AppInfo(name, false);
-			object[] found = new object[8];
-			Barrier start = new Barrier(found.Length);
-			Thread[] requests = new Thread[found.Length];
-			for (int i = 0; i < requests.Length; i++)
-			{
-				int n = i;
-				requests[i] = new Thread(delegate() {
-					AppRequest.Start(name);
-					start.SignalAndWait();
-					try { found[n] = app.Tenant.Name; } catch (Exception e) { found[n] = e; }
-					DBTransactionManager.EndRequest(true);
-				});
-				requests[i].Start();
-			}
-			foreach (Thread request in requests)
-				request.Join();
+			object[] found = AppRequest.AtOnce(8, delegate {
+				AppRequest.Start(name);
+				try { return app.Tenant.Name; } finally { DBTransactionManager.EndRequest(true); }
+			});
 			foreach (object tenant in found)
 				Assert.AreEqual(name, tenant);
 		}
@@ -280,6 +259,26 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			thread.Join();
 			if (error != null)
 				throw error;
+		}
+
+		/// <summary>Runs the job on that many threads, started together; gives what each returned or threw.</summary>
+		public static object[] AtOnce(int count, Func<object> job)
+		{
+			object[] results = new object[count];
+			Barrier start = new Barrier(count);
+			Thread[] threads = new Thread[count];
+			for (int i = 0; i < count; i++)
+			{
+				int n = i;
+				threads[i] = new Thread(delegate() {
+					start.SignalAndWait();
+					try { results[n] = job(); } catch (Exception e) { results[n] = e; }
+				});
+				threads[i].Start();
+			}
+			foreach (Thread thread in threads)
+				thread.Join();
+			return results;
 		}
 
 		/// <summary>Polls for up to ten seconds: cache dependencies fire on a watcher thread.</summary>

@@ -249,7 +249,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
         /// <summary>
         /// TenantInfo objects are created on first use for each tenant name in the request and then
-        /// reused. The Hashtable is read and written without a lock here. An object whose id is 0
+        /// reused. The Hashtable is written under its own lock. An object whose id is 0
         /// is logged, discarded and returned as null, and the next call builds a new one.
         /// </summary>
         public TenantInfo Tenant {
@@ -258,8 +258,10 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 if (tenantName == null)
                     throw new Exception("Current tenant not available");
 
-                if (this._tenants[tenantName] == null)
-                    this._tenants[tenantName] = new TenantInfo(tenantName, this);
+                lock (this._tenants) {
+                    if (this._tenants[tenantName] == null)
+                        this._tenants[tenantName] = new TenantInfo(tenantName, this);
+                }
                 
                 TenantInfo tenant = (TenantInfo) this._tenants[tenantName];
                 
@@ -271,7 +273,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                         BridaNia.HubEdition.RuntimePlatform.Log.ErrorLog.StaticWrite(DateTime.Now, "", 0, 0, 0,
                             "Invalid TenantInfo found for eSpace '" + cleanedtenant + ". Discarding it.", "", "RuntimePlatform");
                     } catch {}
-                    this._tenants.Remove(tenantName);
+                    lock (this._tenants) this._tenants.Remove(tenantName);
                     tenant = null;
                 }
                 
@@ -305,21 +307,24 @@ namespace BridaNia.HubEdition.RuntimePlatform {
             get {
 
                 try {
-                    if (this._serverMode == null) {
+                    string serverMode = this._serverMode;
+                    if (serverMode == null) {
                         lock (this) {
                             if (this._serverMode == null) {
                                 this.InitServerMode();
                             }
+                            serverMode = this._serverMode;
                         }
                     }
 
-                    return (ServerModes) Enum.Parse(typeof(ServerModes), this._serverMode);
+                    return (ServerModes) Enum.Parse(typeof(ServerModes), serverMode);
 
                 } catch (Exception e) {
 
-                    string sessId = "No Session"; int userId = 0;
+                    string sessId = "No Session"; int userId = 0, tenantId = 0;
                     try { userId = this.OsContext.Session.UserId; sessId = this.OsContext.Session.SessionID; } catch {}
-                    BridaNia.HubEdition.RuntimePlatform.Log.ErrorLog.StaticWrite(DateTime.Now, sessId, this.eSpaceId, this.Tenant.Id, userId, 
+                    try { tenantId = this.Tenant.Id; } catch {}
+                    BridaNia.HubEdition.RuntimePlatform.Log.ErrorLog.StaticWrite(DateTime.Now, sessId, this.eSpaceId, tenantId, userId, 
                         "Warning: Unable to get server mode, " +
                         "returning default value: 'Development'.",
                         "Server mode in DB: " + ( this._serverMode == null ? "null\n" : this._serverMode + "\n") + e.ToString(), "RuntimePlatform");
@@ -337,14 +342,17 @@ namespace BridaNia.HubEdition.RuntimePlatform {
         /// </summary>
         private void InitServerMode() {
             IDbTransaction trans = DBTransactionManager.Current.GetTransaction();
-            int serviceCenterId = Convert.ToInt32(DBRuntimePlatform.GetTenantIdByName(trans, "ServiceCenter", "ServiceCenter"));
-            this._serverMode = (string) DBRuntimePlatform.GetUncheckedServerMode(trans);
-            HttpRuntime.Cache.Insert("serverMode" + this.Tenant.Id, this.Tenant.Id,
-                            new CacheDependency(CacheControlPath + "cacheFile_t" + serviceCenterId + ".osc"),
-                            DateTime.Now.AddDays(1), TimeSpan.Zero, CacheItemPriority.NotRemovable,
-                            new CacheItemRemovedCallback(this.ServerModeChanged)
-                        );
-            DBTransactionManager.Current.ReleaseTransaction(trans);
+            try {
+                int serviceCenterId = Convert.ToInt32(DBRuntimePlatform.GetTenantIdByName(trans, "ServiceCenter", "ServiceCenter"));
+                this._serverMode = (string) DBRuntimePlatform.GetUncheckedServerMode(trans);
+                HttpRuntime.Cache.Insert("serverMode" + this.Tenant.Id, this.Tenant.Id,
+                                new CacheDependency(CacheControlPath + "cacheFile_t" + serviceCenterId + ".osc"),
+                                DateTime.Now.AddDays(1), TimeSpan.Zero, CacheItemPriority.NotRemovable,
+                                new CacheItemRemovedCallback(this.ServerModeChanged)
+                            );
+            } finally {
+                DBTransactionManager.Current.ReleaseTransaction(trans);
+            }
         }
 
            

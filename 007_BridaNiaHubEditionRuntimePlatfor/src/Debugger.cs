@@ -241,10 +241,10 @@ namespace BridaNia.HubEdition.RuntimePlatform
 
                     removedLastClientAt = DateTime.Now.Ticks;
 
-                    if (RunningInfo.PAName != null && userName.ToLower() != RunningInfo.PAName.ToLower())
+                    if (RunningInfo.PAName != null && (userName == null || userName.ToLower() != RunningInfo.PAName.ToLower()))
                         return "ERROR: " + "Debugger_WrongUserForPTA" + "|" + RunningInfo.PAName;
 
-                    if (RunningInfo.PAName == null && loggedUserName != null && userName.ToLower() != loggedUserName.ToLower())
+                    if (RunningInfo.PAName == null && loggedUserName != null && (userName == null || userName.ToLower() != loggedUserName.ToLower()))
                         return "ERROR: " + "Debugger_PublicAreaBusy" + "|" + loggedUserName;
 
                     IntegratedDebugger integratedDebugger = new IntegratedDebugger();
@@ -770,7 +770,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
             {
                 CallerType callerType = GetCallerType(debugSessionToken);
 
-                if (callerType != CallerType.Debugger)
+                if (callerType != CallerType.ServiceStudio)
                 {
                     return GetCallerTypeError();
                 }
@@ -836,7 +836,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                 {
                     DebuggerDebugger.WriteMsg("Forwarding Evaluate " + threadId + ", " + vars);
                     _Debugger d = GetDebuggerWebService(GetHostFromThreadId(threadId));
-                    return d.Evaluate(DebuggerToken, threadId, vars);
+                    return d.Evaluate(DebuggerToken + Debugger.debugSessionToken, threadId, vars);
                 }
             }
             catch (Exception e)
@@ -947,7 +947,8 @@ namespace BridaNia.HubEdition.RuntimePlatform
 
         private CallerType GetCallerType(string debugSessionToken)
         {
-            if (debugSessionToken == DebuggerToken)
+            // A peer node forwards with the session's own token behind this prefix.
+            if (Debugger.debugSessionToken != null && debugSessionToken == DebuggerToken + Debugger.debugSessionToken)
             {
                 return CallerType.Debugger;
             }

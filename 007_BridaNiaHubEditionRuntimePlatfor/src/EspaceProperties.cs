@@ -43,6 +43,8 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			try
 			{
 				r = DBRuntimePlatform.GetEspaceConfigInfo(tran, m_parentInfo.eSpaceId);
+				// A reload starts empty, so a deleted row takes its default again.
+				m_eSpaceProperties.Clear();
 
 				string name, val;
 				while (r.Read())

@@ -74,6 +74,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 this._conn = new OleDbConnection(this.connectionString);
                 this._conn.Open();
             } catch (Exception ex) {
+                // No transaction is returned to delete the temp file later.
+                File.Delete(this._fileNameWithPath);
                 throw new Exception("Error - could not read from file. Not a valid/supported excel file. System error - " + ex.Message);
             }
         }

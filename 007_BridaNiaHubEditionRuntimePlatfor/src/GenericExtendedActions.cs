@@ -204,11 +204,11 @@ namespace BridaNia.HubEdition.RuntimePlatform {
             if (!heContext.AppInfo.Properties.AllowAuditing)
                 return;
 
-            // The counter lives in heContext.Session and starts at 0 on first use.
-            if (heContext.Session[ReqAuditCountSessionName] == null)
-                heContext.Session[ReqAuditCountSessionName] = 0;
+            // The counter lives in the request's items and starts at 0 on first use in a request.
+            if (heContext.Context.Items[ReqAuditCountSessionName] == null)
+                heContext.Context.Items[ReqAuditCountSessionName] = 0;
        
-            int reqAuditCount = (int) heContext.Session[ReqAuditCountSessionName];
+            int reqAuditCount = (int) heContext.Context.Items[ReqAuditCountSessionName];
             
             // Calls 1 to 3000 log their own message. Call 3001 logs this notice instead, and every
             // later call returns without logging.
@@ -221,7 +221,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
             BridaNia.HubEdition.RuntimePlatform.Log.GeneralLog log = new BridaNia.HubEdition.RuntimePlatform.Log.GeneralLog();
             log.Write(DateTime.Now, heContext.Session.SessionID, heContext.AppInfo.eSpaceId, heContext.AppInfo.Tenant.Id, (int) heContext.Session["UserID"], ssMessage, BridaNia.HubEdition.RuntimePlatform.Log.GeneralLogType.USER.ToString(), ssModuleName, "");
             
-            heContext.Session[ReqAuditCountSessionName] = reqAuditCount + 1;
+            heContext.Context.Items[ReqAuditCountSessionName] = reqAuditCount + 1;
         }
 
         public static void Billing(HeContext heContext, string nodeKey, string eventName, string account, string description, decimal amount, string argument1, string argument2, string argument3, string argument4, string argument5, string argument6, string argument7, string argument8, string argument9) {

@@ -226,7 +226,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 		{	
 			// On the Java server the group.attribute variables from the bags are also copied into
 			// the vars table, creating group tables as needed.
-			if (RuntimePlatformUtils.IsJava())
+			if (RuntimePlatformUtils.IsJava() && varsCollection != null)
 			{
 				foreach (VarsBag x in varsCollection) 
 				{	
@@ -242,7 +242,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 							if (tail != null)
 							{
 								object newVal = x.GetVariableValue(name);
-								object headValue = x.GetVariableValue(head);
+								object headValue = x.GetVariableValue(head) ?? vars[head.ToLower()];
 								
 								if (!  StoreWidgetField(headValue, tail.ToLower(), newVal))
 								{
@@ -328,8 +328,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 				return true;
 			}
 			
-			// Stored vars take precedence over the bags. "$page" is only checked when there are no
-			// bags, because of the else-if chain.
+			// Stored vars take precedence over the bags, and the bags over "$page".
 			if (vars.ContainsKey(varName.ToLower())) 
 			{
 				return true;
@@ -344,7 +343,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 					}
 				}
 			}
-			else if (varName == "$page")
+			if (varName == "$page")
 			{
 				return (page != null) ? true : false;
 			}
@@ -372,7 +371,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 					}
 				}
 			}
-			else if (varName == "$page")
+			if (varName == "$page")
 			{
 				return page;
 			}

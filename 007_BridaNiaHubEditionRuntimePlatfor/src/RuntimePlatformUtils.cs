@@ -153,13 +153,15 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 					throw new Exception("Invalid or missing BridaNia.HubEdition.InternalNetwork.IPAdresses");
 				}
 
-				_internalIPAddresses = new ArrayList();
+				// The list is filled before it is published, so no reader sees it half loaded.
+				ArrayList addresses = new ArrayList();
 				foreach (string address in config.Split(';')) {
 					// Entries failing the dotted-prefix pattern are dropped silently.
 					if (!address.Equals(""))
 						if (IPAddressValidation(address.Trim()))
-							_internalIPAddresses.Add(address.Trim());
+							addresses.Add(address.Trim());
 				}
+				_internalIPAddresses = addresses;
 			}
 		}
 
@@ -795,8 +797,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			process.StartInfo = new ProcessStartInfo(command, commandParams);
 			process.StartInfo.UseShellExecute = false;
 			process.StartInfo.CreateNoWindow = true;
-			// With both streams redirected, a caller that never drains standard error can stall
-			// the child once its buffer fills.
+			// Both streams are redirected; ReadProcessOutputToEnd drains standard error as well.
 			process.StartInfo.RedirectStandardOutput = true;
 			process.StartInfo.RedirectStandardError = true;
 			if (path != null) {
@@ -1245,6 +1246,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			// first LaunchProcess overload does.
 			ProcessOutputReader reader = createProcessOutputReaderThread(process, out readingThread);
 			readingThread.Start();
+			// A redirected error stream is drained too, so a child that writes much there can't stall.
+			if (process.StartInfo.RedirectStandardError)
+				process.StandardError.ReadToEndAsync();
 			// The output is read on a separate thread so a process that never closes stdout cannot
 			// block past the timeout. On timeout the output read so far is discarded and an empty
 			// string is returned.
@@ -1341,29 +1345,35 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		 */
 		public static void InitCallbackCache(AppInfo app, int eSpaceId) {
 			IDbTransaction trans = DBTransactionManager.Current.GetTransaction();
-			IDataReader readerCallbacks = DBRuntimePlatform.GetCallbacksByEspace(trans, eSpaceId);
+			IDataReader readerCallbacks = null;
 			ArrayList cache = new ArrayList();
 			bool hasFeedbackCallback = false;
-			while (readerCallbacks.Read()) {
+			try {
+				readerCallbacks = DBRuntimePlatform.GetCallbacksByEspace(trans, eSpaceId);
+				while (readerCallbacks.Read()) {
 
-				string callbackName = (string)readerCallbacks["CallbackName"];
-				string url = (string)readerCallbacks["URL"];
-				string serviceName = (string)readerCallbacks["ServiceName"];
-				string providerName = (string)readerCallbacks["ProviderName"];
-				string operationName = (string)readerCallbacks["MethodName"];
-				int tenantId = 0;
-				// A DBNull tenant is stored as 0, which RunCallbackCache matches against every
-				// tenant.
-				if (!(readerCallbacks["TenantId"] is DBNull))
-					tenantId = Convert.ToInt32(readerCallbacks["TenantId"]);
+					string callbackName = (string)readerCallbacks["CallbackName"];
+					string url = (string)readerCallbacks["URL"];
+					string serviceName = (string)readerCallbacks["ServiceName"];
+					string providerName = (string)readerCallbacks["ProviderName"];
+					string operationName = (string)readerCallbacks["MethodName"];
+					int tenantId = 0;
+					// A DBNull tenant is stored as 0, which RunCallbackCache matches against every
+					// tenant.
+					if (!(readerCallbacks["TenantId"] is DBNull))
+						tenantId = Convert.ToInt32(readerCallbacks["TenantId"]);
 
-                if (operationName == "ShowFeedback")
-                    hasFeedbackCallback = true;
+                    if (operationName == "ShowFeedback")
+                        hasFeedbackCallback = true;
 
-				RuntimePlatformUtils.CallbackDefinition c = new RuntimePlatformUtils.CallbackDefinition(callbackName, operationName, url, serviceName, providerName, tenantId);
-				cache.Add(c);
+					RuntimePlatformUtils.CallbackDefinition c = new RuntimePlatformUtils.CallbackDefinition(callbackName, operationName, url, serviceName, providerName, tenantId);
+					cache.Add(c);
+				}
+			} finally {
+				if (readerCallbacks != null)
+					readerCallbacks.Close();
+				DBTransactionManager.Current.ReleaseTransaction(trans);
 			}
-			readerCallbacks.Close();
             // The whole list replaces any previous cache, so rows removed from the database
             // disappear on the next call.
             app["CallbackCache"] = cache;
@@ -1526,7 +1536,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			string results = "";
 
 			try {
-				if (!(cbWebServiceUrl.ToLower().StartsWith("http://"))) {
+				if (!(cbWebServiceUrl.ToLower().StartsWith("http://")) && !(cbWebServiceUrl.ToLower().StartsWith("https://"))) {
 					cbWebServiceUrl = "http://" + cbWebServiceUrl;
 				}
 
@@ -1575,12 +1585,14 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				Stream responseStream = response.GetResponseStream();
 				String outputData = null;
 				int length = 0;
+				// One UTF-8 decoder for all chunks keeps a character that a chunk boundary splits.
+				Decoder utf8 = Encoding.UTF8.GetDecoder();
 				do {
 					length = responseStream.Read(readData, 0, readData.Length);
 					if (length != 0) {
-						// Each 8192-byte chunk is decoded on its own as ASCII, which matches the
-						// ASCII decoding of the whole response.
-						outputData = Encoding.ASCII.GetString(readData, 0, length);
+						char[] chars = new char[utf8.GetCharCount(readData, 0, length)];
+						utf8.GetChars(readData, 0, length, chars, 0);
+						outputData = new string(chars);
 						soapResult.Append(outputData);
 					}
 				} while (length > 0);

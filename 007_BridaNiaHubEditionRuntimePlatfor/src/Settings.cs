@@ -347,7 +347,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		/// returns this value trimmed.
 		/// </summary>
 		public static void Set(string key, string value){
-			settingsCache[key] = value;
+			lock (settingsCache) settingsCache[key] = value;
 		}
 		/// <summary>
 		/// Global settings are rejected before anything is written. The in-memory cache is not
@@ -419,6 +419,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			{
 				return key;
 			}
+			// One thread at a time: a call that meets a rebuild in progress waits for it.
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			set
 			{
 				// The permutation is rebuilt only when the key changes, so repeated calls with the
@@ -454,6 +456,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		/// UTF-8 then Base64, so the result is longer than the text: 5 bytes become 8 characters.
 		/// </summary>
 		private static string EncryptString(string text,string key){
+			// An unset value stays unset.
+			if (text == null) return null;
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
 			EncryptByte(bytes,key);
 			return Convert.ToBase64String(bytes);
@@ -524,7 +528,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 					retVal = DecryptString(retVal);
 
 
-				settingsCache[key] = retVal;		
+				lock (settingsCache) settingsCache[key] = retVal;
 				if (retVal != null) {
 					return retVal.Trim();
 				}

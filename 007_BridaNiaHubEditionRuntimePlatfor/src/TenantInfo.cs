@@ -249,7 +249,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	            }
 	        }
 	        if (!this._phoneNumbers.ContainsKey(numberKey)) {
-	            LoadPhoneNumbers();
+	            lock (this) {
+	                LoadPhoneNumbers();
+	            }
 	        }
 	        return (string) this._phoneNumbers[numberKey];
         }

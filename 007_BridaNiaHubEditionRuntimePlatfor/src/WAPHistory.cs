@@ -22,7 +22,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
     }
 
     public WAPHistory(WAPHistory original) {
-      innerHistory = new ArrayList(original.innerHistory);
+      // The copy keeps the original's Capacity, and so its size limit.
+      innerHistory = new ArrayList(original.innerHistory.Capacity);
+      innerHistory.AddRange(original.innerHistory);
       innerHash = new Hashtable(original.innerHash);
     }
 
@@ -128,20 +130,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
       if(value == null)
         throw new ArgumentNullException("value");
 
-      // Remove key so we can insert it at the beginning.
+      // Remove key so we can insert it at the beginning. The newer keys keep their order.
       if(this.Contains(key)) {
-        // Find the old location.
-        int oldIndex = innerHistory.IndexOf(key);
-        // Go backwards and move values out until we are at the beginning of the key set.
-        for(int i = oldIndex - 1; i >= 0; i--) {
-          string backupKey = (string)(innerHistory[i]);
-          innerHistory.RemoveAt(i);
-          // If we can hold all values, add at the end, otherwise remove them.
-          if(innerHistory.Count < innerHistory.Capacity)
-            innerHistory.Add(backupKey);
-          else
-            innerHash.Remove(backupKey);
-        }
         // Remove old value completely.
         innerHistory.Remove(key);
       }
@@ -356,6 +346,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
     public static WAPHistory Synchronized(WAPHistory nonSync) {
       WAPHistory ret = new WAPHistory();
       ret.innerHash = Hashtable.Synchronized(nonSync.innerHash);
+      ret.innerHistory = ArrayList.Synchronized(nonSync.innerHistory);
       return ret;
     }
     #endregion

@@ -81,6 +81,8 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			StringAssert.StartsWith("Could not fetch Tenant Info", Assert.Throws<Exception>(delegate { object t = app.Tenant; }).Message);
 			HttpContext.Current.Items.Remove("osCurrentTenantName");
 			Assert.AreEqual("Current tenant not available", Assert.Throws<Exception>(delegate { object t = app.Tenant; }).Message);
+			// Without a tenant the server mode can't be read: the default, logged.
+			Assert.AreEqual(ServerModes.Development, new AppInfo("Example", false).ServerMode);
 
 			string name = AppRequest.NewEspace("Inactive");
 			AppRequest.Sql("UPDATE ossys_Tenant SET Is_Active = 0 WHERE Name = @p0", name);

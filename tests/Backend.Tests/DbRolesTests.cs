@@ -116,14 +116,16 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			Assert.AreEqual(2, new AppInfo("Example", false).Tenant.Id);
 		}
 
-		/// <summary>Call 3001 of a session logs a notice instead; later ones log nothing.</summary>
+		/// <summary>Call 3001 of a request logs a notice instead; later ones log nothing. The session's
+		/// earlier requests don't count.</summary>
 		[Test]
 		public void AuditLogsUserRowsUpToItsLimit()
 		{
 			string module = Key().Substring(0, 15);
+			ctx.Session[GenericExtendedActions.ReqAuditCountSessionName] = 3001;
 			GenericExtendedActions.Audit(ctx, "audited", module);
 			Assert.AreEqual(1, Count("select count(*) from oslog_General where Module_Name=@p0 and Message='audited' and Message_Type='USER' and Espace_Id=2 and Tenant_Id=2 and User_Id=1", module));
-			ctx.Session[GenericExtendedActions.ReqAuditCountSessionName] = 3000;
+			ctx.Context.Items[GenericExtendedActions.ReqAuditCountSessionName] = 3000;
 			GenericExtendedActions.Audit(ctx, "audited", module);
 			GenericExtendedActions.Audit(ctx, "audited", module);
 			Assert.AreEqual(1, Count("select count(*) from oslog_General where Module_Name=@p0 and Message like 'The maximum number (3000)%'", module));

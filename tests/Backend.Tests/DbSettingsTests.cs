@@ -237,6 +237,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			Assert.AreEqual(Settings.EncryptString("s3cret"), stored);
 			Assert.AreEqual("s3cret", Settings.Get("SMSGatewayAdapter.Password"));
 			Assert.AreEqual(stored, Settings.GetPlain("SMSGatewayAdapter.Password"));
+			Assert.IsNull(Settings.GetPlain("BridaNia.HubEdition.Kannel.StatusPassword"), "not set");
 		}
 
 		/// <summary>Every global setting is refused before anything is written.</summary>

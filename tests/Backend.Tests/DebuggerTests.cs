@@ -123,6 +123,8 @@ namespace Backend.Tests {
 			Task<string> request;
 			XmlElement ev = Park("", out request, "A", "B");
 			Assert.AreEqual(new[] { "Example", "Action1", "Normal" }, new[] { Frame(ev, 1).GetAttribute("eSpace"), Frame(ev, 1).GetAttribute("function"), ev.GetAttribute("breakpointType") });
+			// The IDE may poll for the events with its token too.
+			StringAssert.StartsWith("<", Soap(url, "GetDebugEvent", "debugSessionToken", token, "lastEventReceived", "0"));
 			Assert.IsFalse(request.Wait(300), "parked");
 			Assert.AreEqual("", dbg.RemoveBreakpoint(token, U + ":B"));
 			Assert.AreEqual("", dbg.ContinueThread(token, ev.GetAttribute("threadId")));
@@ -132,6 +134,7 @@ namespace Backend.Tests {
 			dbg.ClearBreakpoints(token);
 			Assert.AreEqual("done", Result(Request("")), "no breakpoint left");
 			Assert.AreEqual("ERROR: Debugger_CannotJoinSession", dbg.AddBreakpoints("wrong", U + ":A"));
+			Assert.AreEqual("ERROR: Debugger_CannotJoinSession", dbg.AddBreakpoints("Debugger", U + ":A"), "the peers' prefix alone");
 		}
 
 		[Test]

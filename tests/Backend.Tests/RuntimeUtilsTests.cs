@@ -43,6 +43,34 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			Assert.IsNull(RuntimePlatformUtils.RemoveTrailingZeros(null, point));
 		}
 
+		/// <summary>A child that writes much to standard error still ends in time, with its output.</summary>
+		[Test]
+		public void ProcessOutput()
+		{
+			bool aborted;
+			System.Diagnostics.Process child = RuntimePlatformUtils.LaunchProcess("sh", "-c \"head -c 300000 /dev/zero >&2; echo done\"", (string) null);
+			Assert.AreEqual("done\n", RuntimePlatformUtils.ReadProcessOutputToEnd(child, 10000, out aborted));
+			Assert.IsFalse(aborted);
+		}
+
+		/// <summary>Newest first; a key added again moves to the front, the rest keep their order; the
+		/// oldest goes past the capacity, also in a copy and a synchronized wrapper.</summary>
+		[Test]
+		public void WAPHistoryOrder()
+		{
+			WAPHistory history = new WAPHistory(3);
+			foreach (string key in new[] { "a", "b", "c", "b" })
+				history.Add(key, key);
+			Assert.AreEqual(new[] { "b", "c", "a" }, history.History);
+			WAPHistory copy = new WAPHistory(history), synchronized = WAPHistory.Synchronized(history);
+			copy.Add("d", "d");
+			Assert.AreEqual(new[] { "d", "b", "c" }, copy.History);
+			synchronized.Add("e", "e");
+			Assert.AreEqual(new[] { "e", "b", "c" }, synchronized.History);
+			Assert.AreEqual(new[] { "e", "b", "c" }, history.History);
+			Assert.IsFalse(history.Contains("a"));
+		}
+
 		[Test]
 		public void TemporaryFilesAreNewAndEmpty()
 		{

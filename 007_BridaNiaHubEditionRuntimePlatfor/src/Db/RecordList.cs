@@ -464,7 +464,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Db {
                 this.Save();
                 this._currentRowNumber = rownumber;
 
-                this._bof = false;
+                this._bof = (rownumber == 0);
                 this._eof = false;
                 this.Read();
             }
@@ -599,7 +599,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Db {
             }
             
             // An index outside the list leaves the value unset.
-            if (index >= 0 && index < this._data.Count)
+            if (this._data != null && index >= 0 && index < this._data.Count)
             {
                 variable.Value = this._data[index];
             }

@@ -67,8 +67,11 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 
 			// open the the specified file, extract the image size and close it
 			fStream = new FileStream(srcFilename, FileMode.Open, FileAccess.Read, FileShare.Read);
-			ret = GetImageSize(fStream);
-			fStream.Close();
+			try {
+				ret = GetImageSize(fStream);
+			} finally {
+				fStream.Close();
+			}
 			return ret;
 		}
 		#endregion
@@ -182,8 +185,9 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 			p.StartInfo.RedirectStandardOutput = true;
 			p.StartInfo.RedirectStandardError = true;
 			p.Start();
-			// Standard error is read in the background so that a full pipe cannot block the tool,
+			// Both streams are read in the background so that a full pipe cannot block the tool,
 			// and a tool that hangs with its error stream open still meets the time limit below.
+			p.StandardOutput.ReadToEndAsync();
 			System.Threading.Tasks.Task<string> errRead = p.StandardError.ReadToEndAsync();
 			// If the tool has not exited within 60 seconds it is killed and an exception is
 			// thrown, carrying the tool's error text when there is any, otherwise the command
@@ -191,6 +195,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Imaging
 			if (!p.WaitForExit (60000)) { //1 minute.
 				p.Kill();
 				errString = errRead.Wait(1000) ? errRead.Result : "";
+				p.Close();
 
 				if (errString!=""){
 					throw new Exception(errString);

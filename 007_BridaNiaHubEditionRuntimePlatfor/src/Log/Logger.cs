@@ -17,8 +17,11 @@ namespace BridaNia.HubEdition.RuntimePlatform.Log {
 		private static LoggerImplementation loggerInstance = null;
 		private static LoggerImplementation LoggerInstance {
 			get {
+				// One thread sets the logger up; the others wait for it.
 				if ((loggerInstance == null) && (!DisableLogs))
-					SetUp(forLogServer, applicationName, true);
+					lock (typeof(Logger))
+						if ((loggerInstance == null) && (!DisableLogs))
+							SetUp(forLogServer, applicationName, true);
 
 				return loggerInstance;
 			}

@@ -13,14 +13,17 @@ namespace BridaNia.HubEdition.RuntimePlatform.Log
 		private static EventLog log;
 		/// <summary>
 		/// Created when the type initialises, so first use of any member binds the log to
-		/// DefaultSource. A later SetUp replaces it.
+		/// DefaultSource. A later SetUp replaces it. Where the source can't be created (no rights),
+		/// the log stays unset and writes are dropped.
 		/// </summary>
 		private static ServerLog serverLog = new ServerLog();
 		private static string logDisclamer = null;
 
 		public ServerLog()
 		{
-			SetUp(DefaultSource);
+			try{
+				SetUp(DefaultSource);
+			}catch{}
 		}
 
 		public static void SetUp(string source)

@@ -350,7 +350,14 @@ namespace BridaNia.HubEdition.Compressor {
       while((theEntry = z.GetNextEntry()) != null) {
         if (!theEntry.IsDirectory) {
           int cur = 0, size;
-          byte[] data = new byte[theEntry.Size];
+          byte[] data = new byte[Math.Max(theEntry.Size, 0)];
+          if (theEntry.Size < 0) {
+            // Written in streaming mode: the size is known only once the entry is read.
+            MemoryStream part = new MemoryStream();
+            PumpStream(z, part);
+            data = part.ToArray();
+            cur = data.Length;
+          }
           while (cur < data.Length) {
             size = z.Read(data, cur, data.Length-cur);
             if (size <= 0) {

@@ -20,7 +20,7 @@ namespace BridaNia.HubEdition.MobileWidgets {
 	/// Picks how the image URL is built at render time: External uses Source as is, Dynamic builds
 	/// a sized and converted file name, Database points at the _image.aspx handler.
 	/// </summary>
-	[ToolboxData( "<{0}:DynamicImage runat=server></{0}:Condition>" )]
+	[ToolboxData( "<{0}:DynamicImage runat=server></{0}:DynamicImage>" )]
 	public class DynamicImage : System.Web.UI.MobileControls.Image{
 		protected string _originalfilename = "";
 	
@@ -113,10 +113,9 @@ namespace BridaNia.HubEdition.MobileWidgets {
 		public string SourcePath {
 			get {
 				if ( _sourcePath == string.Empty ) {
-					// The pattern strips everything up to the last slash or backslash and any
-					// character outside letters, digits, dot, underscore and hyphen; the directory
+					// The pattern strips everything up to the last slash or backslash; the directory
 					// part is whatever length is left over, e.g. "img/logo.png" gives "img/".
-					string extractedFilename = Regex.Replace(this._originalfilename, "^.*/|^.*\\\\|[^a-zA-Z0-9\\._\\-]", "", RegexOptions.Singleline );
+					string extractedFilename = Regex.Replace(this._originalfilename, "^.*/|^.*\\\\", "", RegexOptions.Singleline );
 					_sourcePath = _originalfilename.Substring( 0, _originalfilename.Length - extractedFilename.Length );
 				}
 
@@ -175,9 +174,9 @@ namespace BridaNia.HubEdition.MobileWidgets {
 		}
 
 		protected string CalculateDatabaseImageUrl(){
-			// Source goes in whole as the last segment, directory part included, while Path
-			// already ends with SourcePath.
-			return Path + "_image.aspx/" + Entity + "/" + Attribute + "/" + EntityId + "/" + Source;
+			// Source goes in whole as the last segment, directory part included, so the handler
+			// is reached from _path alone: Path already ends with SourcePath.
+			return _path + "_image.aspx/" + Entity + "/" + Attribute + "/" + EntityId + "/" + Source;
 		}
 
 		protected string CalculateDynamicImageUrl(){

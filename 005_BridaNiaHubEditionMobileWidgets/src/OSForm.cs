@@ -87,12 +87,12 @@ namespace BridaNia.HubEdition.MobileWidgets
 		// Safety measure: Before calculating, shim the querystring to make sure it doesn't have spid parameter
 		public virtual void CalculateFormQueryStringHook(ref string querystring)
 		{
-			// Every "spid" occurrence up to the next "&" is cut out, along with any trailing "&",
-			// so a session id is not added twice. Any parameter whose text contains "spid" is cut
-			// as well.
+			// Every "spid" parameter is cut out up to the next "&", along with any trailing "&",
+			// so a session id is not added twice. A parameter whose name or value merely contains
+			// "spid" stays.
 			string shimmedQuerystring = querystring;
 			// Remove any spid's before doing any processing to avoid duplicating spid's
-			int spidIndex = shimmedQuerystring.IndexOf("spid");
+			int spidIndex = ("&" + shimmedQuerystring).IndexOf("&spid=");
 			while (spidIndex >= 0) {
 				int nextAmpersand = shimmedQuerystring.IndexOf("&", spidIndex);
 				if (nextAmpersand < 0 || nextAmpersand + 1 >= shimmedQuerystring.Length)
@@ -101,7 +101,7 @@ namespace BridaNia.HubEdition.MobileWidgets
 					shimmedQuerystring = shimmedQuerystring.Substring(0, spidIndex) + shimmedQuerystring.Substring(nextAmpersand+1);
 				if (shimmedQuerystring.EndsWith("&"))
 					shimmedQuerystring = shimmedQuerystring.Substring(0,shimmedQuerystring.Length -1);
-				spidIndex = shimmedQuerystring.IndexOf("spid");
+				spidIndex = ("&" + shimmedQuerystring).IndexOf("&spid=");
 			}
 
 			querystring = shimmedQuerystring;

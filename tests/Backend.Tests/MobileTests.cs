@@ -218,13 +218,14 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 		{
 			StringAssert.Contains("<img src=\"http://x/a.gif\" alt=\"\">", Run(new Screen(new DynamicImage { ImageType = DynamicImageType.External, Source = "http://x/a.gif" }), Html));
 			DynamicImage database = new DynamicImage { ImageType = DynamicImageType.Database, Source = "img/p.jpg", Entity = "User", Attribute = "Photo", EntityId = "7" };
-			StringAssert.Contains("<img src=\"/img/_image.aspx/User/Photo/7/img/p.jpg\" alt=\"\"/>", Run(new Screen(database), Wml));
+			StringAssert.Contains("<img src=\"/_image.aspx/User/Photo/7/img/p.jpg\" alt=\"\"/>", Run(new Screen(database), Wml));
 			string[] cases = { "120", "image/gif", "logo.1.gif", "60", "image/vnd.wap.wbmp", "logo.2.wbmp", "20", "image/jpeg", "logo.3.jpg", "640", "image/x-unknown", "logo.1.png" };
 			for (int i = 0; i < cases.Length; i += 3) {
 				string markup = Run(new Screen(new DynamicImage { Source = "img/logo.bmp" }), Device("xhtml-mp", "screenPixelsWidth", cases[i], "preferredImageMime", cases[i + 1]));
 				StringAssert.Contains("<img src=\"/img/" + cases[i + 2] + "\" alt=\"\"/>", markup);
 			}
 			StringAssert.Contains("src=\"/logo.1.bmp\"", Run(new Screen(new DynamicImage { Source = "logo.bmp", AutoConvert = false, AutoSize = false }), Html));
+			StringAssert.Contains("src=\"/img/mylogo.1.bmp\"", Run(new Screen(new DynamicImage { Source = "img/my logo.bmp", AutoConvert = false, AutoSize = false }), Html));
 		}
 
 		private static PhoneCall Call(string softkey)

@@ -94,20 +94,18 @@ namespace nunit_dashboard
             
             try
             {
-                // Only a WebException is caught here; any other exception reaches the constructor,
-                // which nulls the clients but leaves the TestsToRun file unread, so no filtering
-                // by that file happens.
+                // Any failure here, a network error or a fault from the service, is written out
+                // and nulls the clients; the TestsToRun file is still read below.
                 RunId = DashboardRun.GetCurrentRunId(InstanceName, out InstanceId);
 
                 TestExecutionInfo []testsToBeIgnored = DashboardTestExecution.GetTestsDisabledBulk(InstanceName, TestKind);
                   
-                // Hashtable.Add throws on a duplicate key, so if the service returns the same name
-                // twice the whole setup fails through the constructor's catch.
+                // A name the service returns twice is kept once.
                 TestsDisabled = new Hashtable();
                 foreach (TestExecutionInfo t in testsToBeIgnored)
-                    TestsDisabled.Add(t.Name, t.Name);
+                    TestsDisabled[t.Name] = t.Name;
             }
-            catch (System.Net.WebException e)
+            catch (Exception e)
             {
                 System.Console.Error.WriteLine(e.StackTrace);
                 DashboardTestResult = null;

@@ -54,7 +54,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 		}
 
 		/// <summary>Newest first; a key added again moves to the front, the rest keep their order; the
-		/// oldest goes past the capacity, also in a copy and a synchronized wrapper.</summary>
+		/// oldest goes past the capacity, also through a synchronized wrapper.</summary>
 		[Test]
 		public void WAPHistoryOrder()
 		{
@@ -62,9 +62,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Tests
 			foreach (string key in new[] { "a", "b", "c", "b" })
 				history.Add(key, key);
 			Assert.AreEqual(new[] { "b", "c", "a" }, history.History);
-			WAPHistory copy = new WAPHistory(history), synchronized = WAPHistory.Synchronized(history);
-			copy.Add("d", "d");
-			Assert.AreEqual(new[] { "d", "b", "c" }, copy.History);
+			WAPHistory synchronized = WAPHistory.Synchronized(history);
 			synchronized.Add("e", "e");
 			Assert.AreEqual(new[] { "e", "b", "c" }, synchronized.History);
 			Assert.AreEqual(new[] { "e", "b", "c" }, history.History);

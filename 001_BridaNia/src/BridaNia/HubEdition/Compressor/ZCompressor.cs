@@ -15,7 +15,7 @@ namespace BridaNia.HubEdition.Compressor {
 
     private static String TagToFind = "<extFile key=\"";
     private static Regex undoIdsRegex = new Regex(" Undo(Ids|ParentKey)=\"[a-zA-Z0-9=;]*\"");
-    private static int TagToFindLength = "<extFile key=\"".Length;
+    private static int TagToFindLength = TagToFind.Length;
 
     public static void DecompressFile(String inputFilename, String outputFilename) {
       DecompressFile(inputFilename, outputFilename, false);
@@ -97,7 +97,7 @@ namespace BridaNia.HubEdition.Compressor {
     /// <param name="compressionLevel">Compression level (from 0 to 9)</param>
     public static void Zip(string zipFile, string directoryPath, string pattern, int compressionLevel) {
       FileStream fsInput = null;
-      FileStream fsOuput = null;
+      FileStream fsOutput = null;
 
       try {
         directoryPath = Path.GetFullPath(directoryPath);
@@ -130,8 +130,8 @@ namespace BridaNia.HubEdition.Compressor {
         zs.Close();
         ms.Close();
         byte[] result = ms.ToArray();
-        fsOuput = new FileStream(zipFile, FileMode.Create, FileAccess.Write);
-        fsOuput.Write(result, 0, result.Length);
+        fsOutput = new FileStream(zipFile, FileMode.Create, FileAccess.Write);
+        fsOutput.Write(result, 0, result.Length);
 
       } finally {
         if (fsInput != null) {
@@ -139,9 +139,9 @@ namespace BridaNia.HubEdition.Compressor {
             fsInput.Close();
           } catch {}
         }
-        if (fsOuput != null) {
+        if (fsOutput != null) {
           try {
-            fsOuput.Close();
+            fsOutput.Close();
           } catch {}
         }
       }
@@ -283,9 +283,8 @@ namespace BridaNia.HubEdition.Compressor {
     /// <param name="output">The output stream.</param>
     private static void PumpStream(Stream input, Stream output) {
       byte[] buffer = new byte[65536];
-      int bufferSize = buffer.Length;
       while (true) {
-        int n = input.Read(buffer, 0, bufferSize);
+        int n = input.Read(buffer, 0, buffer.Length);
         if (n <= 0)
           break;
         output.Write(buffer, 0, n);
@@ -378,20 +377,20 @@ namespace BridaNia.HubEdition.Compressor {
     private static byte[] ReadZipFile(String file) {
       FileStream fs = null;
       try {
-        byte[] twoBytes = null;
+        byte[] data = null;
         fs = new FileStream(file, FileMode.Open, FileAccess.Read);
         if (fs.Length < 2) {
           return null;
         }
-        twoBytes = new byte[2];
-        fs.Read(twoBytes, 0, 2);
-        if (!ZCompressor.HasZipHeader(twoBytes)) {
+        data = new byte[2];
+        fs.Read(data, 0, 2);
+        if (!ZCompressor.HasZipHeader(data)) {
           return null;
         }
-        twoBytes = new byte[fs.Length];
-        ZCompressor.AddZipHeader(twoBytes);
-        fs.Read(twoBytes, 2, twoBytes.Length-2);
-        return twoBytes;
+        data = new byte[fs.Length];
+        ZCompressor.AddZipHeader(data);
+        fs.Read(data, 2, data.Length-2);
+        return data;
 
       } finally {
         if (fs != null) {
@@ -415,9 +414,8 @@ namespace BridaNia.HubEdition.Compressor {
     }
 
     private static ZipEntry SetZipEntryTime(ZipEntry entry, DateTime time) {
-      ZipEntry zipEntry = entry;
-      zipEntry.DateTime = time;
-      return zipEntry;
+      entry.DateTime = time;
+      return entry;
     }
 
     private static Hashtable GetDirectoryFiles(string directory) {
@@ -483,7 +481,7 @@ namespace BridaNia.HubEdition.Compressor {
         if (maxDepth == -1 || depth < maxDepth) {
           RecreateFullXml(writer, GetFileContents(inMemoryFiles, refFile), inMemoryFiles, maxDepth, depth + 1);
         } else {
-          writer.Write("<extFile key=\"" + refFile + "\"/>");
+          writer.Write(TagToFind + refFile + "\"/>");
         }
 
         off = contents.IndexOf(TagToFind, prevOffset);

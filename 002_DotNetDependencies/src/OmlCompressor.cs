@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using BridaNia.HubEdition.Compressor;
 using System.Runtime.InteropServices;
 

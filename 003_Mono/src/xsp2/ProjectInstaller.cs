@@ -28,13 +28,13 @@ namespace xsp2 {
 		/// registered; a failure here aborts the whole install.
 		/// </summary>
 		private void BeforeInstallEventHandler(object sender, InstallEventArgs e) {
-			Publish GacInstall = new Publish();
-			GacInstall.GacInstall(Assembly.GetExecutingAssembly().Location);
+			Publish publish = new Publish();
+			publish.GacInstall(Assembly.GetExecutingAssembly().Location);
 		}
 
 		// Overriden Dispose method to clean up the component list.
 		protected override void Dispose(bool disposing) {
-			if (disposing == true && components != null) {
+			if (disposing && components != null) {
 				components.Dispose();
 			}
 			base.Dispose (disposing);

@@ -117,7 +117,7 @@ namespace nunit_dashboard
 
             //check if a specific tests to run file exists
             const string nameOfTestFile = "TestsToRun.txt";
-            if (File.Exists(Path.Combine(System.Environment.CurrentDirectory, nameOfTestFile)) == true)
+            if (File.Exists(Path.Combine(System.Environment.CurrentDirectory, nameOfTestFile)))
             {
                 try
                 {
@@ -158,7 +158,7 @@ namespace nunit_dashboard
             currentTestName = testCase.FullName;
             // Skipped tests are not registered with the service; ShouldRun is set earlier by
             // MarkTestsShouldRun.
-            if (DashboardTestResult != null && testCase.ShouldRun == true)
+            if (DashboardTestResult != null && testCase.ShouldRun)
             {
                 try
                 {
@@ -173,7 +173,7 @@ namespace nunit_dashboard
 
         public virtual void TestFinished(TestCaseResult testResult)
         {
-            if (DashboardTestResult != null && testResult.Executed == true)
+            if (DashboardTestResult != null && testResult.Executed)
             {
                 try
                 {

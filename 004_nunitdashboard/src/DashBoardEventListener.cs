@@ -3,9 +3,7 @@ using NUnit.Core;
 using NUnit.Framework;
 using System.Collections;
 using System.IO;
-using nunit_dashboard.WebServices.Dashboard.Run;
 using nunit_dashboard.WebServices.Dashboard.TestExecution;
-using nunit_dashboard.WebServices.Dashboard.TestResult;
 
 
 namespace nunit_dashboard

@@ -111,14 +111,14 @@ namespace BridaNia.HubEdition.MobileWidgets {
 				Controls.Clear();
 				ClearChildViewState();
 				
-				IEnumerator enumerable = DataSource.GetEnumerator();
+				IEnumerator enumerator = DataSource.GetEnumerator();
 				int i;
 				// Rows past PageSize are skipped, and the count actually built is stored so
 				// CreateChildControls can rebuild the same number of rows on postback.
-				for (i = 0; enumerable.MoveNext() && i < _pageSize; i++) 
+				for (i = 0; enumerator.MoveNext() && i < _pageSize; i++) 
 				{
-					RepeaterItem item = new RepeaterItem(i, enumerable.Current);
-					InvisibleItem invisible = new InvisibleItem(i, enumerable.Current);
+					RepeaterItem item = new RepeaterItem(i, enumerator.Current);
+					InvisibleItem invisible = new InvisibleItem(i, enumerator.Current);
 
 					ItemTemplate.InstantiateIn(item);
 					// Each row gets a RepeaterItem and an InvisibleItem with the same index, added
@@ -205,10 +205,10 @@ namespace BridaNia.HubEdition.MobileWidgets {
 
 			if (o != null) {
 				Controls.Clear();
-				int i = (int)o;
+				int numItems = (int)o;
 				// Rebuilds empty rows from the stored count on postback so child controls and
 				// their view state line up with the first rendering; the data items are null here.
-				for (int j = 0; (j < i) && (j < _pageSize); j++) 
+				for (int j = 0; (j < numItems) && (j < _pageSize); j++) 
 				{                    
 					RepeaterItem item = new RepeaterItem(j, null);
 					InvisibleItem invisible = new InvisibleItem(j, null);

@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Web;
 using System.Web.UI;
 using System.Web.Mobile;
 using System.Web.UI.MobileControls;
 using BridaNia.HubEdition.RuntimePlatform.Imaging;
-using Path = System.IO.Path;
 using System.Text.RegularExpressions;
 
 

@@ -104,7 +104,7 @@ namespace BridaNia.HubEdition.MobileWidgets.Adapters {
 					}
 				}
 
-				RenderBeginLink(writer, finalUrl, softkeyLabel, labelAssigned, (true));
+				RenderBeginLink(writer, finalUrl, softkeyLabel, labelAssigned, true);
 				// Since all children of the PhoneCall MobileControl are literal
 				// controls, just render the mixed text.
 				writer.RenderText(finalText);

@@ -20,7 +20,7 @@ namespace BridaNia.HubEdition.MobileWidgets.Adapters {
 		/// </summary>
 		public override void Render(XhtmlMobileTextWriter writer) {
 			string navigateUrl = Control.NavigateUrl;
-			if ((navigateUrl.StartsWith("OS:")))
+			if (navigateUrl.StartsWith("OS:"))
 			{
 				navigateUrl = navigateUrl.Substring(3);
 				navigateUrl += "?__VIEWSTATE="

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.MobileControls;
-using System.Web.UI.Design;
 using System.Web.SessionState;
 
 namespace BridaNia.HubEdition.MobileWidgets.Adapters {

@@ -91,7 +91,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 
 			if (loopForever)
 			{
-				RuntimePlatformUtils.SetScriptTimeout(3600); // Set timeout to 1hour
+				RuntimePlatformUtils.SetScriptTimeout(Debugger.REQUEST_TIMEOUT); // Set timeout to 1hour
 			}
 
 			// Get the debug session token from the HTTP request.
@@ -156,7 +156,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 						}
 
 						// Get a debug event, waiting up to 10 seconds.
-						de = Debugger.GetDebugEvent(DebuggerEventsData.instance.debugSessionToken, eventIdCounter, 10000);
+						de = Debugger.GetDebugEvent(DebuggerEventsData.instance.debugSessionToken, eventIdCounter, Debugger.GET_DEBUG_EVENT_TIMEOUT);
 						SendEvent(de);
 
 						if (de != null)

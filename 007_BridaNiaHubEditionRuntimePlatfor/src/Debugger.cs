@@ -1028,8 +1028,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
                 }
 
                 top.VisitedBreakpoints++;
-                int visitedBreakpoints = top.VisitedBreakpoints;
-                if (visitedBreakpoints >= INFINITE_LOOP_THRESHOLD)
+                if (top.VisitedBreakpoints >= INFINITE_LOOP_THRESHOLD)
                 {
                     top.VisitedBreakpoints = 0;
                     Thread.Sleep(INFINITE_LOOP_SLEEP);
@@ -1350,13 +1349,13 @@ namespace BridaNia.HubEdition.RuntimePlatform
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static LocalState Push(string eSpaceName, string functionId, string functionName)
         {
-            return Push(eSpaceName, functionId, functionName, null, (string[])null, null, null, null);
+            return Push(eSpaceName, functionId, functionName, null, null, null, null, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static LocalState Push(string eSpaceName, string functionId, string functionName, string functionType)
         {
-            return Push(eSpaceName, functionId, functionName, functionType, (string[])null, null, null, null);
+            return Push(eSpaceName, functionId, functionName, functionType, null, null, null, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

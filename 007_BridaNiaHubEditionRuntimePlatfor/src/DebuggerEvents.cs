@@ -67,12 +67,10 @@ namespace BridaNia.HubEdition.RuntimePlatform
 		public static DebuggerEventsData instance
 		{
 			get {
-				DebuggerEventsData rdi = null;
 				lock(typeof(DebuggerEventsData))
 				{
-					rdi = _instance;
+					return _instance;
 				}
-				return rdi;
 			}
 		}
 	}

@@ -204,8 +204,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 				varType = LOCAL;
 			}
 			// detailLevel -1 is passed here; the XML path passes the requested detail.
-			VarValue v = Evaluate(varName, varType, -1, stackLevel);
-			return v.Value;
+			return Evaluate(varName, varType, -1, stackLevel).Value;
 		}
 
 		public void Evaluate(XmlElement var) 
@@ -243,8 +242,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			{
 				case TIMER:
 					baseVarName = VarValue.GetHead(varName);
-					object timerValue = Debugger.Timers[baseVarName];
-					varValue.Value = timerValue;
+					varValue.Value = Debugger.Timers[baseVarName];
 					break;
 				case SESSION:
 					// Session and site names come as "ESpace.Var.field". Everything before the

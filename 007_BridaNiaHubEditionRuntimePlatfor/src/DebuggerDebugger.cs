@@ -24,14 +24,14 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			{
 				try 
 				{
-					string ti = Debugger.ThreadId;
+					string threadId = Debugger.ThreadId;
 			
-					if (ti == null)
-						ti = "";
+					if (threadId == null)
+						threadId = "";
 
 					StreamWriter sw = new StreamWriter("c:\\debug.txt",true);
 
-					sw.WriteLine(DateTime.Now + " " + ti + " " + RunningInfo.EspaceName + "/" + RunningInfo.PAName + " - " + msg);
+					sw.WriteLine(DateTime.Now + " " + threadId + " " + RunningInfo.EspaceName + "/" + RunningInfo.PAName + " - " + msg);
 
 					sw.Close();
 

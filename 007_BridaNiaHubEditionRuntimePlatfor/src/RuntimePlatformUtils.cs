@@ -98,7 +98,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				_output = _process.StandardOutput.ReadToEnd();
 			}
 
-			public string getOutputReaded() {
+			public string GetOutput() {
 				return _output;
 			}
 		}
@@ -991,7 +991,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 					// A comma in spid indicates more than one spid value in the URL. That case is
 					// logged, not rejected.
 					if (spid.IndexOf(",") >= 0) {
-                        string ST = RuntimePlatformUtils.GetPrettyStackTrace(new StackTrace(1, true));
+                        string stackTrace = RuntimePlatformUtils.GetPrettyStackTrace(new StackTrace(1, true));
 						AppInfo app = AppInfo.GetAppInfo();
 						HeContext context = app.OsContext;
 						DateTime currentTime = DateTime.Now;
@@ -1002,7 +1002,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 						string message = "Invalid SPID URL found";
 						string details = "Original Url : " + url +
 						                 "\nFull Url : " + urlDest +
-						                 "\nStack Trace : \n" + ST;
+						                 "\nStack Trace : \n" + stackTrace;
 						ErrorLog.StaticWrite(currentTime, sessionId, eSpaceId, tenantId, userId, message, details, "RuntimePlatform");
 					}
 				}
@@ -1149,8 +1149,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				BinaryFormatter serializer = new BinaryFormatter();
 				serializer.Serialize(file, data);
 			} catch (Exception) {
-				HEMessage loadExceptionMsg = new HEMessage("PersistenceCacheCreateError", "Internal Error", "Could not create persistence information file '" + fullPath + "'", 2063, "", HEMessageType.Error, true);
-				throw new HEMessageException(loadExceptionMsg);
+				HEMessage createExceptionMsg = new HEMessage("PersistenceCacheCreateError", "Internal Error", "Could not create persistence information file '" + fullPath + "'", 2063, "", HEMessageType.Error, true);
+				throw new HEMessageException(createExceptionMsg);
 			} finally {
 				if (file != null) {
 					file.Close();
@@ -1169,8 +1169,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 					File.Delete(filepath);
 				}
 			} catch (Exception) {
-				HEMessage loadExceptionMsg = new HEMessage("PersistenceCacheDeleteError", "Internal Error", "Could not delete persistence information file '" + fullPath + "'", 0, "", HEMessageType.Error, true);
-				throw new HEMessageException(loadExceptionMsg);
+				HEMessage deleteExceptionMsg = new HEMessage("PersistenceCacheDeleteError", "Internal Error", "Could not delete persistence information file '" + fullPath + "'", 0, "", HEMessageType.Error, true);
+				throw new HEMessageException(deleteExceptionMsg);
 			}
 		}
 
@@ -1194,12 +1194,12 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			IDbTransaction tran = DBTransactionManager.Current.GetTransaction();
 			try {
-				object o = DBRuntimePlatform.GetVersionIdFromEspaceId(tran, eSpaceId);
+				object versionIdValue = DBRuntimePlatform.GetVersionIdFromEspaceId(tran, eSpaceId);
 				// A DBNull version returns an empty list without searching.
-				if (o is DBNull) {
+				if (versionIdValue is DBNull) {
 					return references; //versionId not found
 				} else {
-					versionId = Convert.ToInt32(o);
+					versionId = Convert.ToInt32(versionIdValue);
 					AddActionAndBlockReferencesEspaceIdsRecurse(versionId, eSpaceId, references, tran);
 				}
 			} finally {
@@ -1261,7 +1261,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				return string.Empty;
 			} else {
 				processAborted = false;
-				return reader.getOutputReaded();
+				return reader.GetOutput();
 			}
 		}
 

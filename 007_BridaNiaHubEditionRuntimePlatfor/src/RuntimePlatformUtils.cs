@@ -572,8 +572,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	         @"(^(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])$)|(^(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.{0,1}$)|(^(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.{0,1}$)|(^(\d|\d\d|1\d\d|2[0-4]\d|25[0-5])\.{0,1}$)"
 	         , RegexOptions.IgnoreCase | RegexOptions.Singleline
 	         );
-			Match match = regex.Match(ipAddress);
-			return match.Success;
+			return regex.Match(ipAddress).Success;
 		}
 
 		/* Checks if the host IPAddress passed as a parameter is internal to the platform or not.
@@ -883,9 +882,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		private static char IntToHex(int n) {
 			// Digits above 9 come out lowercase, so 11 gives 'b'.
 			if (n <= 9)
-				return (char)(n + (char)'0');
+				return (char)(n + '0');
 			else
-				return (char)(n - 10 + (char)'a');
+				return (char)(n - 10 + 'a');
 		}
 
 		private static string UrlEncodeRedirect(string url) {
@@ -917,12 +916,10 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		}
 
 		public static string GetPrettyStackTrace(StackTrace st) {
-			StackTrace trace = st;
-
 			string newLine = Environment.NewLine;
 			StringBuilder sb = new StringBuilder(0xff);
-			for (int i = 0; i < trace.FrameCount; i++) {
-				StackFrame frame = trace.GetFrame(i);
+			for (int i = 0; i < st.FrameCount; i++) {
+				StackFrame frame = st.GetFrame(i);
 				sb.Append(" at ");
 				MethodBase method = frame.GetMethod();
 				Type type = method.DeclaringType;
@@ -963,7 +960,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 								);
 					}
 				}
-				if (i != trace.FrameCount - 1) {
+				if (i != st.FrameCount - 1) {
 					sb.Append(newLine);
 				}
 			}
@@ -1048,7 +1045,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			CheckURLForInvalidSPID(url);
 
-			bool convert;
 			if (needsWmlRedirectionFix) {
 				// The WML path answers 200 with a card that navigates on entry, for devices that
 				// cannot follow an HTTP redirect. Its URL gets no app path modifier and is not
@@ -1088,8 +1084,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 					response.StatusCode = 302;
 				}
 				url = response.ApplyAppPathModifier(url);
-				convert = true;
-				url = ConvertToFQRU(url, convert);
+				url = ConvertToFQRU(url, true);
 				url = UrlEncodeRedirect(url);
 				response.StatusDescription = "Found";
 				response.AddHeader("Location", url);

@@ -97,8 +97,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 // This must be set before connectionString is read, because the path is formatted
                 // into it.
                 this._fileNameWithPath = tempFileNameWithPath; /* This is the file that the driver is connected to, should be deleted after the transaction */
-                String connString = this.connectionString;
-                this._conn = new OleDbConnection(connString);
+                this._conn = new OleDbConnection(this.connectionString);
                 this._conn.Open();
             }
         }
@@ -172,11 +171,11 @@ namespace BridaNia.HubEdition.RuntimePlatform {
         /// This only works before Commit, Rollback or Dispose, because those clear the path.
         /// </summary>
         public void GetBinaryFileContent(out byte [] buffer) {
-            FileInfo _fi = new FileInfo(_fileNameWithPath);
-            buffer = new Byte [_fi.Length];
-            BinaryReader jpegfilereader = new BinaryReader(_fi.OpenRead());
-            jpegfilereader.Read(buffer,0,(int)_fi.Length);
-            jpegfilereader.Close();
+            FileInfo fileInfo = new FileInfo(_fileNameWithPath);
+            buffer = new Byte [fileInfo.Length];
+            BinaryReader fileReader = new BinaryReader(fileInfo.OpenRead());
+            fileReader.Read(buffer,0,(int)fileInfo.Length);
+            fileReader.Close();
         }
     }
 }

@@ -267,11 +267,11 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 
                 // If invalid tenant detected, destroy it. 
                 if (tenant != null && tenant.Id == 0) {
-                    string cleanedtenant = "";
-                    try{cleanedtenant = tenant.App.eSpaceName;} catch {}
+                    string tenantEspaceName = "";
+                    try{tenantEspaceName = tenant.App.eSpaceName;} catch {}
                     try{
                         BridaNia.HubEdition.RuntimePlatform.Log.ErrorLog.StaticWrite(DateTime.Now, "", 0, 0, 0,
-                            "Invalid TenantInfo found for eSpace '" + cleanedtenant + ". Discarding it.", "", "RuntimePlatform");
+                            "Invalid TenantInfo found for eSpace '" + tenantEspaceName + ". Discarding it.", "", "RuntimePlatform");
                     } catch {}
                     lock (this._tenants) this._tenants.Remove(tenantName);
                     tenant = null;
@@ -368,9 +368,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 // falls back to the default of 10.
                 if (this._WAPHistorySize == -1) {
                     try {
-                        string defaultWAPHistorySize = Settings.Get("BridaNia.HubEdition.WAPHistorySize");
-                        if (defaultWAPHistorySize != null && defaultWAPHistorySize != "") {
-                            this._WAPHistorySize = Convert.ToInt32(defaultWAPHistorySize);
+                        string historySizeSetting = Settings.Get("BridaNia.HubEdition.WAPHistorySize");
+                        if (historySizeSetting != null && historySizeSetting != "") {
+                            this._WAPHistorySize = Convert.ToInt32(historySizeSetting);
                         } else {
                             throw new Exception();
                         }
@@ -466,9 +466,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		    this._WAPHistorySize = this._defaultWAPHistorySize;
 		    
 		    try {
-		        string defaultWAPHistorySize = Settings.Get("BridaNia.HubEdition.WAPHistorySize");
-		        if (defaultWAPHistorySize != null && defaultWAPHistorySize != "") {
-		            this._WAPHistorySize = Convert.ToInt32(defaultWAPHistorySize);
+		        string historySizeSetting = Settings.Get("BridaNia.HubEdition.WAPHistorySize");
+		        if (historySizeSetting != null && historySizeSetting != "") {
+		            this._WAPHistorySize = Convert.ToInt32(historySizeSetting);
 		        }
 		    } catch {
 		    }
@@ -677,8 +677,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		/// </summary>
 		/// <returns>AppInfo instance or null in case of errors</returns>
 		public static AppInfo GetAppInfo(HttpContext context) {
-		    AppInfo res = (AppInfo) context.Application["appInfo"];
-		    return res;
+		    return (AppInfo) context.Application["appInfo"];
 		}
         
         /// <summary>

@@ -74,9 +74,9 @@ namespace BridaNia.HubEdition.RuntimePlatform.Log {
 		public static String StaticWrite(DateTime instant, String sessionId, int espaceId, int tenantId, int userId,
 			String message, String stack, String moduleName)
 		{
-			ErrorLog _ErrorLog = new ErrorLog();
-			_ErrorLog.Write(instant, sessionId, espaceId, tenantId, userId, message, stack, moduleName);
-			return _ErrorLog.ErrorId;
+			ErrorLog errorLog = new ErrorLog();
+			errorLog.Write(instant, sessionId, espaceId, tenantId, userId, message, stack, moduleName);
+			return errorLog.ErrorId;
 		}
 
 		private void Write(DateTime instant, String sessionId, int espaceId, int tenantId, int userId,

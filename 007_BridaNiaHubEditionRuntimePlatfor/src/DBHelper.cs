@@ -301,11 +301,11 @@ namespace BridaNia.HubEdition.RuntimePlatform
 		public static void LogSlowQuery(DateTime startTime, string description, bool isApplication)
 		{
 			TimeSpan queryTime = DateTime.Now.Subtract(startTime);
-			double totalMiliseconds = queryTime.TotalMilliseconds;
+			double totalMilliseconds = queryTime.TotalMilliseconds;
 			
 			// The check is strictly greater, so with the default 200, a query that takes exactly
 			// 200 ms is not logged.
-			if (totalMiliseconds > DBHelper.QueryTreshold)
+			if (totalMilliseconds > DBHelper.QueryTreshold)
 			{
 
 				if (description == null)
@@ -329,7 +329,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 					(context != null) ? context.AppInfo.eSpaceId : 0,
 					(context != null) ? context.AppInfo.Tenant.Id : 0,
 					(context != null) ? context.Session.UserId : 0,
-					description + " took " + Convert.ToInt32(totalMiliseconds) + " ms",
+					description + " took " + Convert.ToInt32(totalMilliseconds) + " ms",
 					Log.GeneralLogType.WARNING.ToString(), "SLOWSQL" , "");
 			}
 		}

@@ -190,9 +190,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			DBHelper.AddParameter(command, "@areaId", areaId);
 			DBHelper.AddParameter(command, "@espaceId", espaceId);
 			// Convert.ToString turns a missing row into "", not null, despite the header.
-			string signature = Convert.ToString(DBHelper.ExecuteScalar(command));
-
-			return signature;
+			return Convert.ToString(DBHelper.ExecuteScalar(command));
 		}
 
 		/*
@@ -374,8 +372,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			DBHelper.AddParameter(command, "@espaceKey", DbType.String, espaceKey);
 			object result = DBHelper.ExecuteScalar(command);
 			// A missing key gives "".
-			String espaceName = Convert.ToString(result);
-			return espaceName;
+			return Convert.ToString(result);
 		}
 
 		/*

@@ -100,7 +100,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			    }
 		    }
 
-		    if (m_eSpaceProperties.Contains(name) == true)
+		    if (m_eSpaceProperties.Contains(name))
 				return ((string)m_eSpaceProperties[name]).ToLower() == "true";
 			
 			return defaultVal;

@@ -228,7 +228,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 				}
 				r.Close();
 
-				ArrayList eSpacesDoneList = new ArrayList(); ; // All info is already loaded for these eSpaces
+				ArrayList eSpacesDoneList = new ArrayList(); // All info is already loaded for these eSpaces
 				ArrayList eSpacesNewList = new ArrayList(); // Info still needs to be loaded for these eSpaces
 				eSpacesNewList.Add(eSpaceId); // Used to load and hold information about site properties used from sessions
 

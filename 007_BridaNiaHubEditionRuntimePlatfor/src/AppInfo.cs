@@ -1,15 +1,11 @@
 namespace BridaNia.HubEdition.RuntimePlatform {
 	using System;
-	using System.IO;
 	using System.Threading;
 
 	using System.Data;
-	using System.Data.SqlClient;
 
 	using System.Web;
 	using System.Web.Caching;
-
-	using System.Security.Cryptography;
 
 	using BridaNia.HubEdition.RuntimePlatform.Db;
 	using System.Collections;

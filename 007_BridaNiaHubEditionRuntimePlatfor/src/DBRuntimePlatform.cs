@@ -1,10 +1,6 @@
 using System;
-using System.Collections;
 using System.Data;
-using System.Configuration;
 using System.Runtime.CompilerServices;
-
-using BridaNia.HubEdition.RuntimePlatform;
 
 namespace BridaNia.HubEdition.RuntimePlatform {
 	// CoreDB Common Access Provider

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Data.OracleClient;
 
 namespace BridaNia.HubEdition.RuntimePlatform {
 	public class SessionConfiguration {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Configuration;
 using System.Data;
-using System.Text;
 using System.Xml;
 
 namespace BridaNia.HubEdition.RuntimePlatform {

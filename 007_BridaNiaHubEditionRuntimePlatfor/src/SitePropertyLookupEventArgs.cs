@@ -1,5 +1,3 @@
-using System;
-
 namespace BridaNia.HubEdition.RuntimePlatform
 {
     /// <summary>

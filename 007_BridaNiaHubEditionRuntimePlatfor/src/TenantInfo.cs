@@ -5,7 +5,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 	using System.Threading;
 	using System.Web.Caching;
 	using System.Web;
-	using BridaNia.HubEdition.RuntimePlatform.Sms;
 
 	public class TenantInfo {
 	    private int _tenantId;

@@ -1,5 +1,3 @@
-using BridaNia.HubEdition.RuntimePlatform;             
-
 namespace BridaNia.HubEdition.RuntimePlatform.Db {
   public interface IRecord {
     /// <summary>

@@ -50,7 +50,7 @@ namespace BridaNia.HubEdition.RuntimePlatform.Log {
 		public static void Write(MobileTerminatedMessage msg, String errorId, int DlrStatus) 
 		{
 			Write(DateTime.Now, msg.eSpaceId, msg.TenantId, msg.UserId,
-			msg.TenantPath, msg.ScreenName, DlrStatus, errorId, (MobileMessage)msg);
+			msg.TenantPath, msg.ScreenName, DlrStatus, errorId, msg);
 		}
 
 		/// <summary>

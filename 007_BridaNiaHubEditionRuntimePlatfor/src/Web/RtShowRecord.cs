@@ -1,4 +1,0 @@
-using BridaNia.HubEdition.RuntimePlatform.Db;
-
-namespace BridaNia.HubEdition.RuntimePlatform.Web {
-}//End BridaNia.HubEdition.RuntimePlatform.Web

@@ -33,10 +33,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 						return true;
 					break;
 				case kind.WeekdayOfMonth:
-					int i = d;
 					// (b.Day-1)/7+1 is the week of the month. Day 7 gives 1, day 8 gives 2 and day
 					// 15 gives 3.
-					if ((_weekDaysMonth.Contains(i) && _weekDaysMonth.Contains((b.Day-1)/7+1)) && !SsInterval._weekDays.Contains(d))
+					if ((_weekDaysMonth.Contains(d) && _weekDaysMonth.Contains((b.Day-1)/7+1)) && !SsInterval._weekDays.Contains(d))
 						return true;
 					break;
 			}

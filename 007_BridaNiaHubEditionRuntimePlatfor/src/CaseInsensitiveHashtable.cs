@@ -24,9 +24,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			get
 			{
 				// The key names are always lower-case.
-				object ret_val = data[key.ToLower()];
-
-				return ret_val;
+				return data[key.ToLower()];
 			}
 			
 			set

@@ -357,8 +357,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		}
 
 		private bool EspaceDataExists(String eSpace) {
-			int pos = this.existingEspaces.IndexOf("|" + eSpace + "|");
-			return pos != -1;
+			return this.existingEspaces.IndexOf("|" + eSpace + "|") != -1;
 		}
 
 		private void StoreSessionVariable(System.Runtime.Serialization.SerializationInfo info, 
@@ -443,8 +442,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			bf.Serialize(ms, obj);
 			ms.Close();
 
-			byte[] rc = ms.ToArray();
-			return rc;
+			return ms.ToArray();
 		}
 
 		private Object Deserialize(byte[] data){

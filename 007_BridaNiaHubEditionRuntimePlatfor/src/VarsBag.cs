@@ -58,8 +58,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 
 		public bool HasVariable(string varName)
 		{
-			int varIndex = GetVariableIndex(varName);
-			return varIndex != -1;
+			return GetVariableIndex(varName) != -1;
 		}
 		
 		public object GetVariableValue(string varName)

@@ -66,7 +66,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                     if (Convert.ToInt32(DBRuntimePlatform.GetNumUsersWithId(dbTransaction, userId)) != 1)
                         throw new Exception("Invalid User Id");
                     int result = Convert.ToInt32(DBRuntimePlatform.GetNumUserPermissions(dbTransaction, userId, eSpaceId, key));
-                    return result >= 1 ? true : false;
+                    return result >= 1;
                 }
                 finally {
                     DBTransactionManager.Current.ReleaseTransaction(dbTransaction);

@@ -345,7 +345,7 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			}
 			if (varName == "$page")
 			{
-				return (page != null) ? true : false;
+				return page != null;
 			}
 			
 			return false;

@@ -365,7 +365,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 				return BuiltInFunction.DecimalToText((decimal)val);
 				
 			if (val is bool) {
-				return (((bool)val) == false ? "false" : "true");
+				return (!(bool)val ? "false" : "true");
 			}
 			
 			if (IsByteArray(val)) {

@@ -1035,8 +1035,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 string password = "";
                 // Encode our input string, update our hash, and encode as a string
                 string[] passwordParts = BitConverter.ToString(md5Hasher.ComputeHash((new UnicodeEncoding()).GetBytes(s))).Split('-');
-                foreach (string s1 in passwordParts) {
-                    password += s1;
+                foreach (string part in passwordParts) {
+                    password += part;
                 }
                 return password;
 

@@ -29,7 +29,7 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 // A missing cache entry triggers a query. A query with no rows stores nothing, so
                 // the next Check with the same key and eSpace queries again.
                 if (heContext.Session.Permissions[key + "_" + eSpaceId] == null) {
-                    bool f = false;
+                    bool found = false;
                     IDbTransaction dbTransaction = DBTransactionManager.Current.GetMainTransaction();
                     string sql = "SELECT SS_Key FROM OSSYS_Permission_Area, OSSYS_User_Permission WHERE Espace_Id = @Espace_Id AND User_Id = @User_Id AND Permission_Area_Id = OSSYS_Permission_Area.\"ID\" AND SS_Key = @key";
                     IDbCommand cmd = DBHelper.CreateCommand(dbTransaction, sql);
@@ -44,13 +44,13 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                         while (reader.Read()) {
                             string key1 = reader.GetString(0);
                             heContext.Session.Permissions[key1 + "_" + eSpaceId] = true;
-                            f = true;
+                            found = true;
                         }
                     }
                     finally {
                         if (reader != null) reader.Close(); 
                     }
-                    return f;
+                    return found;
                 }
                 // Only a cached true or false reaches this line, whether set by a query hit, Grant
                 // or Revoke.

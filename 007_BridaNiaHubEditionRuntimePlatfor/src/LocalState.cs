@@ -228,21 +228,21 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			// the vars table, creating group tables as needed.
 			if (RuntimePlatformUtils.IsJava() && varsCollection != null)
 			{
-				foreach (VarsBag x in varsCollection) 
+				foreach (VarsBag bag in varsCollection) 
 				{	
-					for (int i = 0; i < x.VarNames.Length; ++i)
+					for (int i = 0; i < bag.VarNames.Length; ++i)
 					{
 						try 
 						{
-							string name = x.VarNames[i];
+							string name = bag.VarNames[i];
 							
 							string head = VarValue.GetHead(name);
 							string tail = VarValue.GetTail(name);		
 							
 							if (tail != null)
 							{
-								object newVal = x.GetVariableValue(name);
-								object headValue = x.GetVariableValue(head) ?? vars[head.ToLower()];
+								object newVal = bag.GetVariableValue(name);
+								object headValue = bag.GetVariableValue(head) ?? vars[head.ToLower()];
 								
 								if (!  StoreWidgetField(headValue, tail.ToLower(), newVal))
 								{
@@ -335,9 +335,9 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			}
 			else if (varsCollection != null)
 			{
-				foreach (VarsBag x in varsCollection) 
+				foreach (VarsBag bag in varsCollection) 
 				{
-					if (x.HasVariable(varName))
+					if (bag.HasVariable(varName))
 					{
 						return true;
 					}
@@ -363,11 +363,11 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			}
 			else if (varsCollection != null)
 			{
-				foreach (VarsBag x in varsCollection) 
+				foreach (VarsBag bag in varsCollection) 
 				{
-					if (x.HasVariable(varName))
+					if (bag.HasVariable(varName))
 					{
-						return x.GetVariableValue(varName);
+						return bag.GetVariableValue(varName);
 					}
 				}
 			}

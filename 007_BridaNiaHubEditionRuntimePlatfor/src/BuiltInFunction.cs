@@ -1098,7 +1098,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 
 			// Check if url contains a server (only if protocol was specified)
 			string sServer = ""; // Keeps the server the URL was pointing to
-			string sLocal = ""; // Keeps the local URL to the application server
 			int ndx = url.IndexOf("/");
 			if (protocol != "")
 			{

@@ -58,7 +58,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
             } else {
                 // Any other user is checked directly in the database without touching the session
                 // cache.
-                AppInfo ai = heContext.AppInfo;
                 IDbTransaction dbTransaction = DBTransactionManager.Current.GetTransaction();
                 try {
                     // The user must exist exactly once. Otherwise the check throws instead of
@@ -114,7 +113,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
                 userId = (int) heContext.Session["UserID"];
             }
             if (isPersistent && userId != 0) {
-                AppInfo ai = heContext.AppInfo;
                 IDbTransaction dbTransaction = DBTransactionManager.Current.GetMainTransaction();
                 try {
                     if (Convert.ToInt32(DBRuntimePlatform.GetNumUsers(dbTransaction, userId)) != 1)

@@ -1,21 +1,9 @@
 using System;
-using System.Data;
-using System.Data.OleDb;
 using System.Web;
-using System.Web.Mail;
 using System.Text;
 using System.Security.Cryptography;
 using System.Globalization;
-using System.Xml.Xsl;
-using System.Web.Services;
-using System.Web.Services.Protocols;
-using System.Net.Mail;
-using System.Messaging;
-using System.Xml.Serialization;
 using System.Web.Mobile;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Messaging;
-using System.DirectoryServices;
 
 namespace BridaNia.HubEdition.RuntimePlatform {
 /* Built-in functions available to programmers in iterpretable code.

@@ -1,10 +1,6 @@
 using System;
-using System.Web;
 using System.Data;
-using System.Messaging;
-using System.Security;
 using System.Globalization;
-using BridaNia.HubEdition.SMS;
 
 namespace BridaNia.HubEdition.RuntimePlatform {
     /// <summary>

@@ -1,10 +1,5 @@
 using System;
-using System.Collections;
-
-
 using System.Reflection;
-
-using System.Web;
 
 namespace BridaNia.HubEdition.RuntimePlatform
 {

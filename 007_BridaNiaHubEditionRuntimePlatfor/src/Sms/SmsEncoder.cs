@@ -1,6 +1,3 @@
-using System.Text;
-using System.Security.Cryptography;
-
 using BridaNia.HubEdition.SMS;
 using BridaNia.HubEdition.SMS.Combination;
 

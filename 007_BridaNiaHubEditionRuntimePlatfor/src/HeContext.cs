@@ -324,7 +324,6 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 			en = eSpaces.GetEnumerator();
 			while (en.MoveNext()) {
 				String eSpace = (String) en.Key;
-				Hashtable espaceData = (Hashtable) en.Value;
 
 				// Decides between update and insert from the delimited list. A module's row is
 				// inserted only once per session, and later writes update it.

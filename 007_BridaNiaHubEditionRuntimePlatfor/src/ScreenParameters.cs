@@ -115,7 +115,6 @@ namespace BridaNia.HubEdition.RuntimePlatform
 			{
 				session.WapHistoryCleanup = new ArrayList();
 			}
-			Random rand = new Random();
 			int key;
 			
 			//information was passed

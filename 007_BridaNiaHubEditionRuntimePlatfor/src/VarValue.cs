@@ -408,8 +408,8 @@ namespace BridaNia.HubEdition.RuntimePlatform {
 		/// added again when the original ended with one.
 		/// </summary>
 		public static string TrimString(string val) {
-			if (val.Length > 150) {
-				string valTrim = val.Substring(0, 150) + "...";
+			if (val.Length > Debugger.MAX_STRING_LENGTH) {
+				string valTrim = val.Substring(0, Debugger.MAX_STRING_LENGTH) + "...";
 				if (val.EndsWith("\""))
 					valTrim = valTrim + "\"";
 				return valTrim;

@@ -139,9 +139,9 @@ namespace BridaNia.HubEdition.RuntimePlatform {
         {
             int tenantId=0;
             HEMessageArrayList ret = new HEMessageArrayList();
-            ICompilerIntOutput outPut = ValidateCompilerServiceSettings().CreateTenant(espaceName, tenantName);
-            HEMessageArrayList messages = outPut.HEMessage;
-            tenantId = outPut.IntValue;
+            ICompilerIntOutput output = ValidateCompilerServiceSettings().CreateTenant(espaceName, tenantName);
+            HEMessageArrayList messages = output.HEMessage;
+            tenantId = output.IntValue;
             ret.AddRange(messages);
             HEMessageArrayList errorsList = ret.Filter(HEMessageType.Error);
             if (errorsList.Count > 0)
